@@ -85,6 +85,7 @@ public class GameConfig
 
 	public static void CacheAssetCacher()
 	{
+		assetCacher = (Resources.Load("AssetCacher") as GameObject).GetComponent<AssetCacher>();
 	}
 	///////////////////////////////////////////////////////////////////////
 	///

@@ -18,7 +18,7 @@ public struct GlobalObstacleConfig
 public enum MushroomType { None, Red, Blue, Green, Purple }
 public enum ShootType { Missile, Homming, Bullet }
 public enum SceneMode { Game, CharacterSelect }
-public enum NavigationMode { Dpad, Wide, LeftRight, DpadTab }
+public enum NavigationMode { Dpad, Wide, LeftRight, DpadTab, Swipe }
 
 /// <summary>
 /// destroyed starts false, and strings stay null until filled.

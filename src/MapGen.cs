@@ -494,7 +494,7 @@ public class MapGen : MonoBehaviour
 			AskTerminate ();
 		}
 
-		if (ElretroEngine.i.CurrentSceneMode != SceneMode.Play )
+		if (ElretroEngine.i.CurrentSceneMode != SceneMode.Game )
 			return;
 
 		if (!ElretroEngine.i.IsPlaying)
@@ -971,46 +971,46 @@ public class MapGen : MonoBehaviour
 		MapData mapData = GameConfig.GetMapData ();
 		ObstacleData obsData;
 		
-		foreach (ObstacleData obsDataTemp in mapData.obstacles)
+		foreach (ObstacleData obsDataTemp in mapData.ObstacleList)
 		{
 			obsData = obsDataTemp;
 			GameObject go = null;
 			
 			// errored obsolete
-			if ( mapData.Has (obsData.id) == false )
+			if ( mapData.Has (obsData.index) == false )
 			{
-				Debug.LogError(string.Format("obsolete found {0} {1}", mapData.IsUsed(obsData.id), mapData.IsSingle(obsData.id)));
+				Debug.LogError(string.Format("obsolete found {0} {1}", mapData.IsUsed(obsData.index), mapData.IsSingle(obsData.index)));
 				continue;
 			}
 			
 			// An obstacle id already in use is cloned from its instance reference. One not yet
 			// used is loaded from its resource link only when it is marked single.
-			if (mapData.IsUsed (obsData.id) == false)
+			if (mapData.IsUsed (obsData.index) == false)
 			{
 				// this is a sole instance
-				if ( mapData.IsSingle( obsData.id ) )
+				if ( mapData.IsSingle( obsData.index ) )
 				{
 					// load the single
-					go = Instantiate(mapData.GetResLink(obsData.id)) as GameObject;
+					go = Instantiate(mapData.GetResLink(obsData.index)) as GameObject;
 				}
 			}
 			else
 			{
-				go = Instantiate(mapData.GetInstRef(obsData.id)) as GameObject;
+				go = Instantiate(mapData.GetInstRef(obsData.index)) as GameObject;
 			}			
 			
 			go.SetActive (true);
 			go.transform.parent = ElretroEngine.i.ObstacleContainer.transform;
 			Vector3 pos = new Vector3();
 			// Obstacle coordinates are grid cells of 40 units, the same size as the tiles.
-			pos.x = obsData.x * 40;
+			pos.x = obsData.col * 40;
 			pos.y = 0;
-			pos.z = obsData.z * 40;
+			pos.z = obsData.row * 40;
 			go.transform.position = pos;
 			
 			// Rotation is applied only around Y, and only when it is non-zero.
-			if (obsData.ry != 0)
-				go.transform.Rotate( 0, obsData.ry, 0);
+			if (obsData.rotation != 0)
+				go.transform.Rotate( 0, obsData.rotation, 0);
 		}
 	}
 	

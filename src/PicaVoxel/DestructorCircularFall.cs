@@ -160,7 +160,7 @@ namespace PicaVoxel
                 radiusMultiplier = 4;
                 StepDelay = .1f;
             }
-            else if (this.ExplodeMode == CustomDestructMode.MODE_CIRCULAR)
+            else if (this.ExplodeMode == CustomDestructMode.MODE_FALL)
             {
                 var checkPosition = new Vector3(PicaVoxelVolume.VoxelSize * PicaVoxelVolume.XSize / 2.0f,
                     PicaVoxelVolume.VoxelSize * PicaVoxelVolume.YSize / 2.0f ,PicaVoxelVolume.VoxelSize * PicaVoxelVolume.ZSize / 2.0f);
@@ -295,7 +295,7 @@ namespace PicaVoxel
             frame.UpdateChunks(true);
             if (CreateParticles && batch.Voxels.Count > 0 && VoxelParticleSystem.Instance != null)
             {
-                if (ExplodeMode == CustomDestructMode.MODE_CIRCULAR)
+                if (ExplodeMode == CustomDestructMode.MODE_FALL)
                     VoxelParticleSystem.Instance.SpawnBatch(batch, funcPosTransform);
                 else if (ExplodeMode == CustomDestructMode.MODE_EXPLODE)
                     VoxelParticleSystem.Instance.SpawnBatch(batch, funcPosExplode);
@@ -398,7 +398,7 @@ namespace PicaVoxel
 
 		    if (CreateParticles && batch.Voxels.Count > 0 && VoxelParticleSystem.Instance != null)
             {
-                if (ExplodeMode == CustomDestructMode.MODE_CIRCULAR)
+                if (ExplodeMode == CustomDestructMode.MODE_FALL)
                     VoxelParticleSystem.Instance.SpawnBatch(batch, funcPosTransform);
                 else if (ExplodeMode == CustomDestructMode.MODE_EXPLODE)
                     VoxelParticleSystem.Instance.SpawnBatch(batch, funcPosExplode);

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 /// <summary>
 /// Each map tile covers a 4x4 block of obstacle cells; col and row are tile coordinates.
 /// </summary>
-public class GraphicTileScript : MonoBehaviour {
+public class SpriteTileScript : MonoBehaviour {
 
 	public int tileIndexX;
 	public int tileIndexY;
@@ -209,6 +209,13 @@ public class GraphicTileScript : MonoBehaviour {
 		tileRenderer.materials = mats; 			
 		this.transform.localScale = new Vector3(4.05f, 1.0f, 4.05f); 
 		this.transform.localRotation = Quaternion.Euler(new Vector3(0,rot,0));;
+	}
+
+	/// <summary>
+	/// Re-applies the tile so the material set of the current GameConfig.TileOffset shows.
+	/// </summary>
+	public void UpdateTileOffset () {
+		SetValue (tileIndex, tileRotation);
 	}
 
 	public void UpdateTile () {
