@@ -389,6 +389,7 @@ public class CharacterInventoryNested : MonoBehaviour
 			}
 		}
 		
+		currentIndex = theid;
 		container.transform.localPosition = new Vector3(-theid*gap,0,theid*gap);
 		gameObject.SetActive(true);
 		RefreshCount();

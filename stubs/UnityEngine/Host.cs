@@ -33,6 +33,8 @@ namespace UnityEngine
         /// <summary>Clears the scene, time, input and saved prefs, for a fresh start.</summary>
         public static void Reset()
         {
+            toDestroy = objects.Where(go => go.transform.parent == null).Cast<Object>().ToList();
+            FlushDestroyed();
             objects = new List<GameObject>();
             pendingScenes = new List<string>();
             invokes = new List<(MonoBehaviour, string, float)>();
@@ -370,16 +372,16 @@ namespace UnityEngine
 
         static readonly Assembly stubs = typeof(Host).Assembly;
 
-        // Unity copies serialized fields: public ones and [SerializeField] ones of the scripts,
-        // and the engine's own state of its components.
+        // Unity copies serialized fields: the scripts' public ones, and the engine's own state of
+        // its components.
         static void CopyFields(Component from, Component to, Dictionary<Object, Object> map)
         {
             if (from is Behaviour b) ((Behaviour)to).enabled = b.enabled;
             for (Type t = from.GetType(); t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component); t = t.BaseType)
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (f.IsNotSerialized || typeof(Delegate).IsAssignableFrom(f.FieldType)) continue;
-                    if (!f.IsPublic && !f.IsDefined(typeof(SerializeField)) && t.Assembly != stubs) continue;
+                    if (typeof(Delegate).IsAssignableFrom(f.FieldType)) continue;
+                    if (!f.IsPublic && t.Assembly != stubs) continue;
                     f.SetValue(to, CopyValue(f.GetValue(from), map));
                 }
         }

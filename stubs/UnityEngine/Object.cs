@@ -129,7 +129,7 @@ namespace UnityEngine
 
     public class MonoBehaviour : Behaviour
     {
-        [NonSerialized] internal bool awoken, started, onEnableSent;
+        internal bool awoken, started, onEnableSent;
 
         public void Invoke(string methodName, float time) => Host.AddInvoke(this, methodName, time);
         public void CancelInvoke(string methodName) => Host.CancelInvoke(this, methodName);
@@ -145,9 +145,6 @@ namespace UnityEngine
         internal IEnumerator routine;
         internal int startFrame;
     }
-
-    [AttributeUsage(AttributeTargets.Field)]
-    public sealed class SerializeField : Attribute { }
 
     public sealed class Transform : Component
     {
