@@ -266,7 +266,7 @@ public static class Scenes
         Add<BoxCollider>(select.gameObject);
         Add<ShowDots>(Label(select.gameObject, "TxtPrice").gameObject);
         Button(cover, "btnClose");
-        Button(cover, "btnRestore");
+        Sprite(cover, "btnRestore", "btn_restorepurchase");
         GameObject left = Button(cover, "btnLeft");
         GameObject right = Button(cover, "btnRight");
         Label(cover, "TxtCharacterName");

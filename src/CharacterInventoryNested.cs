@@ -176,6 +176,7 @@ public class CharacterInventoryNested : MonoBehaviour
 
 	void ReceiveGeena()
 	{
+		ScrollEnabled = true;
 		SetCurrentCharacter(GameConfig.RateCharacterId);
 		ElretroEngine.i.coinReward.ReceiveCharacter(GameConfig.RateCharacterId,false);
 		RefreshCount();
