@@ -32,10 +32,10 @@ namespace PicaVoxel
     public class Frame : MonoBehaviour
     {
         public Voxel[] Voxels;
-        public int DirtyCount;
 
-        public void SetChunkAtVoxelPositionDirty(int x, int y, int z) => DirtyCount++;
-        public void UpdateChunks(bool immediate) => DirtyCount = 0;
+        // Nothing is meshed, so there are no chunks to rebuild.
+        public void SetChunkAtVoxelPositionDirty(int x, int y, int z) { }
+        public void UpdateChunks(bool immediate) { }
     }
 
     public struct BatchVoxel

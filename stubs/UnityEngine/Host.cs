@@ -67,7 +67,7 @@ namespace UnityEngine
         internal static void RequestScene(string name) => pendingScenes.Add(name);
 
         /// <summary>Runs one frame of the given real length.</summary>
-        public static void Step(float seconds = 1f / 30)
+        public static void Step(float seconds)
         {
             Time.Advance(seconds);
             List<MonoBehaviour> live = LiveBehaviours();

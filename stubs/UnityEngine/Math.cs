@@ -15,7 +15,6 @@ namespace UnityEngine
         public static Vector2 operator *(Vector2 a, float d) => new Vector2(a.x * d, a.y * d);
         public static Vector2 operator /(Vector2 a, float d) => new Vector2(a.x / d, a.y / d);
         public static implicit operator Vector3(Vector2 v) => new Vector3(v.x, v.y, 0);
-        public static implicit operator Vector2(Vector3 v) => new Vector2(v.x, v.y);
         public override string ToString() => $"({x:F1}, {y:F1})";
     }
 
@@ -229,7 +228,6 @@ namespace UnityEngine
         // Math.Round sends .5 to the even integer, as Unity does.
         public static int RoundToInt(float v) => (int)Math.Round(v);
         public static float Clamp01(float v) => Math.Clamp(v, 0f, 1f);
-        public static float Clamp(float v, float min, float max) => Math.Clamp(v, min, max);
         public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
         public static float Min(float a, float b) => Math.Min(a, b);
         public static float Max(float a, float b) => Math.Max(a, b);
@@ -244,7 +242,6 @@ namespace UnityEngine
         // The float range includes max; the int range excludes it.
         public static float Range(float min, float max) => min + (float)rng.NextDouble() * (max - min);
         public static int Range(int min, int max) => max <= min ? min : rng.Next(min, max);
-        public static float value => (float)rng.NextDouble();
 
         public static Vector3 insideUnitSphere
         {

@@ -172,7 +172,6 @@ namespace UnityEngine
             File.WriteAllLines(file, Values.Select(p => p.Key + "\t" + p.Value));
         }
 
-        public static bool HasKey(string key) => Values.ContainsKey(key);
         public static int GetInt(string key, int defaultValue = 0) => Values.TryGetValue(key, out string v) ? int.Parse(v) : defaultValue;
         public static void SetInt(string key, int value) => Write(key, value.ToString());
         public static string GetString(string key, string defaultValue = "") => Values.TryGetValue(key, out string v) ? v : defaultValue;
