@@ -36,10 +36,10 @@ public static class Program
                 break;
             case "click": Click(words[1]); break;
             case "key":
-                Input.SetKey(words[1]);
+                Host.SetKey(words[1]);
                 Host.Step(Frame);
                 break;
-            case "answer": NPBinding.UI.Answer(string.Join(" ", words.Skip(1))); break;
+            case "answer": Host.Answer(string.Join(" ", words.Skip(1))); break;
             case "state": Console.WriteLine(State()); break;
             default: Console.WriteLine("unknown command " + words[0]); break;
         }
@@ -55,9 +55,9 @@ public static class Program
     /// <summary>A finger down at a point of the screen (fractions from the bottom left), then up.</summary>
     public static void Tap(float x, float y)
     {
-        Input.SetTouches(new Touch { position = Point(x, y), phase = TouchPhase.Began, deltaTime = Frame });
+        Host.SetTouches(new Touch { position = Point(x, y), phase = TouchPhase.Began, deltaTime = Frame });
         Host.Step(Frame);
-        Input.SetTouches(new Touch { position = Point(x, y), phase = TouchPhase.Ended, deltaTime = Frame });
+        Host.SetTouches(new Touch { position = Point(x, y), phase = TouchPhase.Ended, deltaTime = Frame });
         Host.Step(Frame);
     }
 
@@ -67,14 +67,14 @@ public static class Program
         const int steps = 10;
         Vector2 from = Point(x, y), to = Point(x2, y2);
         Vector2 delta = new Vector2((to.x - from.x) / steps, (to.y - from.y) / steps);
-        Input.SetTouches(new Touch { position = from, phase = TouchPhase.Began, deltaTime = Frame });
+        Host.SetTouches(new Touch { position = from, phase = TouchPhase.Began, deltaTime = Frame });
         Host.Step(Frame);
         for (int i = 1; i <= steps; i++)
         {
-            Input.SetTouches(new Touch { position = new Vector2(from.x + delta.x * i, from.y + delta.y * i), deltaPosition = delta, phase = TouchPhase.Moved, deltaTime = Frame });
+            Host.SetTouches(new Touch { position = new Vector2(from.x + delta.x * i, from.y + delta.y * i), deltaPosition = delta, phase = TouchPhase.Moved, deltaTime = Frame });
             Host.Step(Frame);
         }
-        Input.SetTouches(new Touch { position = to, phase = TouchPhase.Ended, deltaTime = Frame });
+        Host.SetTouches(new Touch { position = to, phase = TouchPhase.Ended, deltaTime = Frame });
         Host.Step(Frame);
     }
 
@@ -90,7 +90,11 @@ public static class Program
             Console.WriteLine("no active " + path);
             return false;
         }
-        UIEventListener.Click(go);
+        // As NGUI reports a tap: pressed, released, clicked.
+        UIEventListener listener = go.GetComponent<UIEventListener>();
+        Host.Run(() => listener?.onPress?.Invoke(go, true));
+        Host.Run(() => listener?.onPress?.Invoke(go, false));
+        Host.Run(() => listener?.onClick?.Invoke(go));
         Host.Step(Frame);
         return true;
     }

@@ -14,16 +14,6 @@ public class UIEventListener : MonoBehaviour
     public BoolDelegate onPress;
 
     public static UIEventListener Get(GameObject go) => go.GetComponent<UIEventListener>() ?? go.AddComponent<UIEventListener>();
-
-    /// <summary>A tap as NGUI reports it: pressed, released, clicked.</summary>
-    public static void Click(GameObject go)
-    {
-        UIEventListener l = go.GetComponent<UIEventListener>();
-        if (l == null) return;
-        Host.Run(() => l.onPress?.Invoke(go, true));
-        Host.Run(() => l.onPress?.Invoke(go, false));
-        Host.Run(() => l.onClick?.Invoke(go));
-    }
 }
 
 public class UIWidget : MonoBehaviour

@@ -97,8 +97,7 @@ namespace VoxelBusters.NativePlugins
 
         public void SetPopoverPointAtLastTouchPosition() { }
 
-        /// <summary>The host's user presses a button of the open alert.</summary>
-        public void Answer(string button)
+        internal void Answer(string button)
         {
             AlertDialogCompletion callback = pending;
             pending = null;

@@ -542,9 +542,9 @@ public class UiTests
     public void TheBackKeyAsksToExitAndOnlyYesQuits(string answer, bool quits)
     {
         Boot();
-        Input.SetKey("escape");
+        Host.SetKey("escape");
         Frame();
-        NPBinding.UI.Answer(answer);
+        Host.Answer(answer);
         Assert.Equal(quits, Host.QuitRequested);
     }
 }

@@ -269,6 +269,15 @@ namespace UnityEngine
             return null;
         }
 
+        /// <summary>This frame's touches (the first is also the mouse position).</summary>
+        public static void SetTouches(params Touch[] touches) => Input.SetTouches(touches);
+
+        /// <summary>A key down in this frame, such as "escape".</summary>
+        public static void SetKey(string name) => Input.SetKey(name);
+
+        /// <summary>The user presses that button of the open native alert.</summary>
+        public static void Answer(string button) => NPBinding.UI.Answer(button);
+
         /// <summary>Runs a host-side action (a click, a dialog answer) as Unity runs an event.</summary>
         public static void Run(Action action)
         {

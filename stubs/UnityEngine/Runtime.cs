@@ -46,7 +46,7 @@ namespace UnityEngine
         public TouchPhase phase { get; set; }
     }
 
-    /// <summary>Input of the current frame, set by the host before it steps the frame.</summary>
+    /// <summary>Input of the current frame, set through Host before the frame is stepped.</summary>
     public static class Input
     {
         static string key;
@@ -57,13 +57,13 @@ namespace UnityEngine
 
         public static bool GetKeyDown(string name) => key == name;
 
-        public static void SetTouches(params Touch[] value)
+        internal static void SetTouches(Touch[] value)
         {
             touches = value;
             if (value.Length > 0) mousePosition = value[0].position;
         }
 
-        public static void SetKey(string name) => key = name;
+        internal static void SetKey(string name) => key = name;
 
         internal static void Clear()
         {
