@@ -11,12 +11,12 @@ using UnityEngine;
 namespace VoxelBusters.NativePlugins
 {
     [Flags]
-    public enum NotificationType { None = 0, Badge = 1, Sound = 2, Alert = 4 }
+    public enum NotificationType { Badge = 1, Sound = 2, Alert = 4 }
 
-    public enum eShareOptions { MESSAGE, MAIL, FB, TWITTER, WHATS_APP }
+    public enum eShareOptions { }
     public enum eShareResult { CLOSED }
     public enum eBillingTransactionState { PURCHASED, FAILED, RESTORED, REFUNDED }
-    public enum eBillingTransactionVerificationState { NOT_CHECKED, SUCCESS, FAILED }
+    public enum eBillingTransactionVerificationState { NOT_CHECKED, FAILED }
 
     public class BillingProduct
     {

@@ -107,7 +107,7 @@ namespace UnityEngine
         public void PlayOneShot(AudioClip oneShot, float volume = 1) { if (!mute) played.Add(oneShot?.name); }
     }
 
-    public enum AnimationPlayMode { Stop, Queue, Mix }
+    public enum AnimationPlayMode { Queue }
 
     public class AnimationClip : Object
     {
