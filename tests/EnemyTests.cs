@@ -50,12 +50,13 @@ public class EnemyTests
         Wait(1);
         GameObject car = Find("Enemy_policecar");
         Assert.NotNull(car.GetComponent<EnemyBase1>());
-        float start = Distance(car);
-        Assert.InRange(start, 180, 220);
+        Assert.InRange(Distance(car), 180, 220);
+        Vector3 from = car.transform.position;
         Wait(1);
-        Assert.True(Distance(car) < start - 20);
+        Assert.InRange(Vector3.Distance(from, car.transform.position), 45, 55);
+        Assert.True(Vector3.Distance(car.transform.forward, (Player.transform.position - car.transform.position).normalized) < 0.05f);
 
-        car.transform.position = Player.transform.position + new Vector3(30, 0, 0);
+        car.transform.position = Player.transform.position + new Vector3(10, 0, 40);
         Wait(2);
         Assert.False(Engine.IsPlaying);
         Assert.Equal(0.01f, Time.timeScale);
