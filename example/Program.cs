@@ -41,6 +41,10 @@ public static class Program
                 break;
             case "answer": Host.Answer(string.Join(" ", words.Skip(1))); break;
             case "state": Console.WriteLine(State()); break;
+            case "map":
+                GameConfig.LoadMapTest(System.IO.File.ReadAllText(words[1]));
+                Console.WriteLine("map test piece of " + GameConfig.GetMapData().ObstacleList.Count + " obstacles");
+                break;
             default: Console.WriteLine("unknown command " + words[0]); break;
         }
     }
