@@ -47,12 +47,12 @@ public static class Scenes
             Host.RegisterPrefab("misc/" + name, () => Human(name));
         }
         Host.RegisterPrefab("misc/FireFlame", () => new GameObject("FireFlame"));
-        Host.RegisterPrefab("enemy/Enemy_policecar", () => Enemy("Enemy_policecar", 45, null));
-        Host.RegisterPrefab("enemy/Enemy_SwatVan", () => Enemy("Enemy_SwatVan", 42, null));
-        Host.RegisterPrefab("enemy/Enemy_bot", () => Enemy("Enemy_bot", 50, null));
-        Host.RegisterPrefab("enemy/EnemyGunShooter", () => Enemy("EnemyGunShooter", 38, ShootType.Bullet));
-        Host.RegisterPrefab("enemy/Enemy_tank", () => Enemy("Enemy_tank", 35, ShootType.Homming));
-        Host.RegisterPrefab("enemy/Enemy_hommingMissile", () => Missile("Enemy_hommingMissile", 120));
+        Host.RegisterPrefab("enemy/Enemy_policecar", () => Enemy("Enemy_policecar", 25, null));
+        Host.RegisterPrefab("enemy/Enemy_SwatVan", () => Enemy("Enemy_SwatVan", 22, null));
+        Host.RegisterPrefab("enemy/Enemy_bot", () => Enemy("Enemy_bot", 30, null));
+        Host.RegisterPrefab("enemy/EnemyGunShooter", () => Enemy("EnemyGunShooter", 18, ShootType.Bullet));
+        Host.RegisterPrefab("enemy/Enemy_tank", () => Enemy("Enemy_tank", 15, ShootType.Homming));
+        Host.RegisterPrefab("enemy/Enemy_hommingMissile", () => Missile("Enemy_hommingMissile", 100));
         Host.RegisterPrefab("enemy/Enemy_Missile", () => Missile("Enemy_Missile", 150));
         Host.RegisterPrefab("enemy/Enemy_Bullet", () => Missile("Enemy_Bullet", 200));
         Host.RegisterPrefab("voxeltile/VoxelTile0", () => new GameObject("VoxelTile0"));
@@ -319,8 +319,8 @@ public static class Scenes
         GameObject go = Obj(name);
         GameObject vs = Obj("VS", go);
         vs.tag = "VS";
-        Volume volume = Volume(vs, 10, height, 10, 4, "CFC6A5");
-        if (solid) Box(vs, new Vector3(20, height * 2, 20), new Vector3(40, height * 4, 40));
+        Volume volume = Volume(vs, 10, height, 10, 1, "CFC6A5");
+        if (solid) Box(vs, new Vector3(5, height / 2f, 5), new Vector3(10, height, 10));
         DestructorCircularFall destructor = Add<DestructorCircularFall>(Obj("Destructor", vs));
         destructor.CreateParticles = true;
         if (floors)

@@ -13,11 +13,11 @@ public class EnemyBase1 : MonoBehaviour
 	private float currentSpeed;
 
 	/// <summary>
-	/// Readies a pooled enemy for its next spawn; each infamy level makes it a little faster.
+	/// Readies a pooled enemy for its next spawn.
 	/// </summary>
 	public void Reuse()
 	{
-		currentSpeed = speed + ElretroEngine.i.InfamyLevel * 4f;
+		currentSpeed = speed;
 	}
 
 	void Update()

@@ -9,7 +9,7 @@ public class EnemyHommingMissileScript : MonoBehaviour
 {
 	public Transform target;
 	public float speed = 120f;
-	public float turnSpeed = 2f;
+	public float turnSpeed = 1f;
 	public float life = 10f;
 	public float hitDistance = 6f;
 

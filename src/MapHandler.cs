@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using Mono.Xml;
 
 /// <summary>
-/// Reads one mapconfig piece: 16 x 16 tile codes, the obstacles on the 64 x 64 obstacle grid and
+/// Reads one mapconfig piece: 16 x 16 tile codes, the obstacles (single cells or blocks) on the 64 x 64 obstacle grid and
 /// the water rectangles.
 /// </summary>
 public class MapHandler : SmallXmlParser.IContentHandler
@@ -38,8 +38,20 @@ public class MapHandler : SmallXmlParser.IContentHandler
 				obs.rotation = int.Parse(attrs.GetValue("rotation"));
 			}
 
-			mapData.ObstacleList.Add(obs);
-			mapData.ObstacleTable[obs.col + "x" + obs.row] = obs;
+			// Like a water rectangle, colCount x rowCount fills a block of cells with this building.
+			int colCount = attrs.GetValue("colCount") != null ? int.Parse(attrs.GetValue("colCount")) : 1;
+			int rowCount = attrs.GetValue("rowCount") != null ? int.Parse(attrs.GetValue("rowCount")) : 1;
+			for (int c = 0; c < colCount; c++)
+			{
+				for (int r = 0; r < rowCount; r++)
+				{
+					ObstacleData cell = obs;
+					cell.col = obs.col + c;
+					cell.row = obs.row + r;
+					mapData.ObstacleList.Add(cell);
+					mapData.ObstacleTable[cell.col + "x" + cell.row] = cell;
+				}
+			}
 		}
 		else if (name == "water")
 		{

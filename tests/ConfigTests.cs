@@ -76,7 +76,8 @@ public class ConfigTests
         Obstacle("1_2", out int col, out int row);
         Assert.True(GameConfig.GetObstacleData(col, row).HasValue);
         Assert.Equal(GameConfig.GetObstacleData(col, row), GameConfig.GetObstacleData(col - 256, row + 256));
-        Assert.False(GameConfig.GetObstacleData(col + 2, row + 2).HasValue);
+        // Every fourth tile of a piece is a road, with no building on it.
+        Assert.False(GameConfig.GetObstacleData(col - col % 16, row).HasValue);
 
         Engine.IsPlaying = false;
         Assert.Equal("0", GameConfig.GetGraphicTileIndex(5, 5));
@@ -112,7 +113,7 @@ public class ConfigTests
     }
 
     const string TestMap = "<map><tiles>129,12</tiles>" +
-        "<obstacle index=\"1\" col=\"1\" row=\"1\" /><obstacle index=\"1\" col=\"3\" row=\"1\" />" +
+        "<obstacle index=\"1\" col=\"1\" row=\"1\" colCount=\"2\" rowCount=\"1\" />" +
         "<obstacle index=\"3\" col=\"2\" row=\"2\" rotation=\"90\" /><obstacle index=\"99\" col=\"5\" row=\"5\" /></map>";
 
     [Fact]
@@ -122,6 +123,8 @@ public class ConfigTests
         GameConfig.LoadMapTest(TestMap);
         MapData map = GameConfig.GetMapData();
         Assert.Equal(new[] { "129", "12" }, map.TileList);
+        Assert.Equal(new[] { "1x1", "2x1" }, map.ObstacleList.Where(o => o.index == 1).Select(o => o.col + "x" + o.row));
+        Assert.True(map.ObstacleTable.ContainsKey("2x1"));
         Assert.True(map.IsUsed(1) && !map.IsSingle(1));
         Assert.True(map.IsSingle(3) && !map.IsUsed(3));
         Assert.False(map.Has(99));

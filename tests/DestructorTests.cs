@@ -49,7 +49,7 @@ public class DestructorTests
     [Theory]
     [InlineData(CustomDestructMode.MODE_FALL, 0)]
     [InlineData(CustomDestructMode.MODE_EXPLODE, 100)]
-    [InlineData(CustomDestructMode.MODE_DIRECTIONAL, 85)]
+    [InlineData(CustomDestructMode.MODE_DIRECTIONAL, 84)]
     public void SteppedDestructionGrowsFromItsCentreAndThenRemovesTheVolume(CustomDestructMode mode, int topLeft)
     {
         ObstacleScript obs = Building(1);

@@ -50,10 +50,10 @@ public class EnemyTests
         Wait(1);
         GameObject car = Find("Enemy_policecar");
         Assert.NotNull(car.GetComponent<EnemyBase1>());
-        Assert.InRange(Distance(car), 180, 220);
+        Assert.InRange(Distance(car), 180, 240);
         Vector3 from = car.transform.position;
         Wait(1);
-        Assert.InRange(Vector3.Distance(from, car.transform.position), 45, 55);
+        Assert.InRange(Vector3.Distance(from, car.transform.position), 20, 30);
         Assert.True(Vector3.Distance(car.transform.forward, (Player.transform.position - car.transform.position).normalized) < 0.05f);
 
         car.transform.position = Player.transform.position + new Vector3(10, 0, 40);
@@ -153,7 +153,7 @@ public class EnemyTests
         GameObject missile = Find("Enemy_hommingMissile");
         Assert.Same(Player.transform, missile.GetComponent<EnemyHommingMissileScript>().target);
         Assert.True(missile.transform.position.z < Player.transform.position.z - 250);
-        Wait(6.5f);
+        Wait(9.8f);
         Assert.False(Engine.IsPlaying);
         Assert.False(missile.activeSelf);
     }

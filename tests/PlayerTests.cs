@@ -17,7 +17,7 @@ public class PlayerTests
             .Where(o => o != null && !o.IsDestroyed && o.name.StartsWith("OBS_") && o.data.index != 27)
             .OrderBy(o => Vector3.Distance(o.transform.position, Player.transform.position)).First();
         Player.ChangeDir(PlayerScript.DIR_UP);
-        Player.transform.position = obs.transform.position + new Vector3(10, 0, -30);
+        Player.transform.position = obs.transform.position + new Vector3(5, 0, -30);
         return obs;
     }
 
@@ -114,10 +114,11 @@ public class PlayerTests
         ObstacleScript obs = NearestBuilding();
         int particles = Particles;
         Engine.IdleTime = 3;
-        Wait(1);
+        Wait(0.6f);
 
         Assert.True(obs.IsDestroyed);
-        Assert.Equal(1, Engine.Score);
+        Transform container = Engine.ObstacleContainer.transform;
+        Assert.Equal(Enumerable.Range(0, container.childCount).Count(i => container.GetChild(i).GetComponent<ObstacleScript>()?.IsDestroyed == true), Engine.Score);
         Assert.True(Engine.IdleTime < 1);
         Transform vs = obs.transform.Find("VS");
         Assert.Contains(Enumerable.Range(0, vs.childCount), i => vs.GetChild(i).name == "FireFlame(Clone)");
@@ -128,8 +129,8 @@ public class PlayerTests
         // Rebuilt, the tile shows debris where the building stood.
         DestructorCircular(obs, out int posX, out int posY);
         Assert.True(GameConfig.GetObstacleData(posX, posY).Value.destroyed);
-        Transform container = Engine.TileContainer.transform;
-        SpriteTileScript tile = Enumerable.Range(0, container.childCount).Select(i => container.GetChild(i).GetComponent<SpriteTileScript>())
+        Transform tiles = Engine.TileContainer.transform;
+        SpriteTileScript tile = Enumerable.Range(0, tiles.childCount).Select(i => tiles.GetChild(i).GetComponent<SpriteTileScript>())
             .First(t => t.col == Mathf.FloorToInt(posX / 4f) && t.row == Mathf.FloorToInt(posY / 4f));
         tile.SetPos(tile.col, tile.row, 1);
         Wait(0.2f);
