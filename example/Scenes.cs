@@ -52,7 +52,7 @@ public static class Scenes
         Host.RegisterPrefab("enemy/Enemy_bot", () => Enemy("Enemy_bot", 30, null));
         Host.RegisterPrefab("enemy/EnemyGunShooter", () => Enemy("EnemyGunShooter", 18, ShootType.Bullet));
         Host.RegisterPrefab("enemy/Enemy_tank", () => Enemy("Enemy_tank", 15, ShootType.Homming));
-        Host.RegisterPrefab("enemy/Enemy_hommingMissile", () => Missile("Enemy_hommingMissile", 100));
+        Host.RegisterPrefab("enemy/Enemy_hommingMissile", () => Missile("Enemy_hommingMissile", 105));
         Host.RegisterPrefab("enemy/Enemy_Missile", () => Missile("Enemy_Missile", 150));
         Host.RegisterPrefab("enemy/Enemy_Bullet", () => Missile("Enemy_Bullet", 200));
         Host.RegisterPrefab("voxeltile/VoxelTile0", () => new GameObject("VoxelTile0"));

@@ -10,7 +10,7 @@ public class EnemyHommingMissileScript : MonoBehaviour
 	public Transform target;
 	public float speed = 120f;
 	public float turnSpeed = 1f;
-	public float life = 10f;
+	public float life = 8.5f;
 	public float hitDistance = 6f;
 
 	private float elapsed;

@@ -183,6 +183,8 @@ public class PlayerTests
     public void RedMakesTheRunnerInvincibleUntilTheItemBarRunsOut()
     {
         Run();
+        // No idle missile comes in this test, so only the GameOver calls below can end the run.
+        Engine.IdleTime = -20;
         Engine.EffectItem(MushroomType.Red);
         Assert.Equal("mushroom_red", Path("UI Root/GameUI/ItemBar/progress").GetComponent<UISprite>().spriteName);
         Assert.False(Engine.GameOver());
