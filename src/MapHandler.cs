@@ -2,8 +2,8 @@ using System.Collections.Generic;
 using Mono.Xml;
 
 /// <summary>
-/// Reads one mapconfig piece: 16 x 16 tile codes, the obstacles (single cells or blocks) on the 64 x 64 obstacle grid and
-/// the water rectangles.
+/// Reads one mapconfig piece: 16 x 16 tile codes, the obstacles (single cells or blocks) on the
+/// 64 x 64 obstacle grid and the water rectangles.
 /// </summary>
 public class MapHandler : SmallXmlParser.IContentHandler
 {
