@@ -122,13 +122,13 @@ public class CharacterAnim : MonoBehaviour
         if (isMoving)
             return;
 
-        // Fetched again so Move works even before Start has run.
+        // Fetched again so Move works even before Start has run; with no clip registered yet
+        // Play fails and isMoving stays false, so a later Move still starts the run clip.
         animation = transform.GetComponent<Animation>();
         nextAction = ANIM_MOVE;
 
         Debug.Log("Move : " + animation.isPlaying + "/");
-        isMoving = true;
-        animation.Play(ANIM_MOVE);
+        isMoving = animation.Play(ANIM_MOVE);
     }
 
     public void TriggerHit()

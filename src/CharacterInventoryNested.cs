@@ -410,7 +410,7 @@ public class CharacterInventoryNested : MonoBehaviour
 		UI.transform.FindChild("TxtCharacterCount").GetComponent<UILabel>().text = ElretroUserData.i.TotalCharacter +"/"+GameConfig.GetTotalCharacterCount();
 	}
 
-	void OnGUI()
+	void LateUpdate()
 	{
 		if (coolDown)
 		{
@@ -427,7 +427,7 @@ public class CharacterInventoryNested : MonoBehaviour
 		if (!isMoving && touch.phase == TouchPhase.Began)
 		{
 			
-		float y = touch.position.y/Screen.currentResolution.height;
+		float y = touch.position.y/Screen.height;
 
 			if (y>0.4f && y<0.7f )
 				{

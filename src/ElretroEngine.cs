@@ -598,6 +598,7 @@ public class ElretroEngine
                         int frameIndex = x + volume.XSize * (y + volume.YSize * z);
                         Voxel tempVox = frame.Voxels[frameIndex];
                         tempVox.Color = color;
+                        df.color = color;
                         df.frameIndex = frameIndex;
                         Vector3 newPos = new Vector3(pos.x + (x * voxelSize), pos.y + (y * voxelSize), pos.z + (z * voxelSize));
                         df.x = x;
@@ -723,16 +724,15 @@ public class ElretroEngine
 
     public void SpawnEnemyIdle(Vector3 position, string enemyName)
     {
-        GameObject enemy = CacheManager.i.GetObject("enemy", enemyName);
-        position.y = 10;
-        currentEnemyCount++;
-        LastEnemySpawnTime = 0;
-
-
         if(EnemyCountObject() >= enemyTotalCount[InfamyLevel])
         {
             return;
         }
+
+        GameObject enemy = CacheManager.i.GetObject("enemy", enemyName);
+        position.y = 10;
+        currentEnemyCount++;
+        LastEnemySpawnTime = 0;
 
         enemy.transform.parent = MapGen.transform;
         enemy.transform.localPosition = position;
@@ -803,6 +803,7 @@ public class ElretroEngine
 
         if (enemy == null) {
             Debug.Log("NULL ENEMY : " + spawnName);
+            return;
         }
 
         // Reuse resets the pooled enemy's state before it is placed.

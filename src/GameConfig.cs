@@ -153,6 +153,7 @@ public class GameConfig
 		{
 			WaterData w = data.WaterList[i];
 			w.id = index * 1000 + i;
+			data.WaterList[i] = w;
 		}
 
 		MapDic[index] = data;
@@ -185,7 +186,7 @@ public class GameConfig
 
 		// Water ids are loadIndex * 1000 + position in the piece, so the third water entry of
 		// piece 7 gets 7002. They stay unique only while a piece has fewer than 1000 water
-		// entries. WaterDataList receives the copies carrying these ids.
+		// entries. The piece's WaterList and WaterDataList both keep these ids.
 		MapData data = h.mapData;
 		data.index = loadIndex;
 		
@@ -197,6 +198,7 @@ public class GameConfig
 
 			w.tileIndexX = tileIndexX;
 			w.tileIndexY = tileIndexY;
+			data.WaterList[i] = w;
 
 			WaterDataList.Add(w);
 		}
@@ -310,12 +312,14 @@ public class GameConfig
 		{
 			ObstacleData ob = data.ObstacleList[i];
 			ob.destroyed = false;
+			data.ObstacleList[i] = ob;
 		}
 
-		foreach (DictionaryEntry pair in data.ObstacleTable)
+		foreach (object key in new ArrayList(data.ObstacleTable.Keys))
 		{
-			ObstacleData ob = (ObstacleData)pair.Value;
+			ObstacleData ob = (ObstacleData)data.ObstacleTable[key];
 			ob.destroyed = false;
+			data.ObstacleTable[key] = ob;
 		}
 	}
 
@@ -431,11 +435,11 @@ public class GameConfig
 		}
 		if (distX < 0)
 		{
-         	if (IsWaterTile(posX-1,posY)) return true;
+         	if (IsWaterTile(posX+1,posY)) return true;
 		}
 		else
 		{
-         	if (IsWaterTile(posX+1,posY)) return true;
+         	if (IsWaterTile(posX-1,posY)) return true;
 		}
 
 		if (distY < 0)
@@ -532,6 +536,7 @@ public class GameConfig
 			if (w.id == waterData.id)
 			{
 				w.IsDrawn = false;
+				data.WaterList[i] = w;
 			}
 		}
 		

@@ -61,7 +61,7 @@ public class InfamyScript : MonoBehaviour {
 			}else{
 				star.transform.GetComponent<UISprite>().spriteName = "label_infamy_";
 			}
-			if(newLevel == 4){
+			if(newLevel == 4 && i == 0){
 				ElretroEngine.i.soundPlayer.PlayLate();
 			}
 		}

@@ -479,8 +479,8 @@ public class MapGen : MonoBehaviour
 			// one frame each cause a turn.
 			if (touch.phase == TouchPhase.Began)
 			{
-				float posX = touch.position.x / Screen.currentResolution.width;
-				float posY = touch.position.y / Screen.currentResolution.height;
+				float posX = touch.position.x / Screen.width;
+				float posY = touch.position.y / Screen.height;
 				
 				AnalyzeTouch (posX, posY);
 			}

@@ -22,6 +22,7 @@ public class ResultScript : MonoBehaviour {
 	private string logText = string.Empty;
 	private eShareOptions[]	   m_excludedOptions   = new eShareOptions[0];
 	private bool AdWatched = false;
+	private bool Reported = false;
 
 	void Awake()
 	{
@@ -65,12 +66,13 @@ public class ResultScript : MonoBehaviour {
 	{
 		// Clearing the flag lets the rewarded video button be offered again.
 		AdWatched = false;
+		Reported = false;
 		Rearrange();
 	}
 
 	/// <summary>
-	/// Besides Reset, this also runs after button clicks from OnGacha and ReceiveGeena. Every call
-	/// increments PlayCount and sends analytics and a report.
+	/// Besides Reset, this also runs after button clicks from OnGacha and ReceiveGeena. Only the
+	/// first call after Reset increments PlayCount and sends analytics and a report.
 	/// </summary>
 	void Rearrange()
 	{
@@ -101,7 +103,7 @@ public class ResultScript : MonoBehaviour {
 			ResultBtn_gacha.SetActive(false);
 		}
 
-		ElretroUserData.i.PlayCount++;
+		if(!Reported) ElretroUserData.i.PlayCount++;
 
 		if(ElretroEngine.i.IsDebug)
 		{
@@ -125,7 +127,7 @@ public class ResultScript : MonoBehaviour {
 					   SystemInfo.deviceName;
 		}
 
-		ElretroAnalytics.i.SendResult(ElretroEngine.i.InfamyLevel, ElretroEngine.i.Score, ElretroEngine.i.StageCoinEarned
+		if(!Reported) ElretroAnalytics.i.SendResult(ElretroEngine.i.InfamyLevel, ElretroEngine.i.Score, ElretroEngine.i.StageCoinEarned
 			, ElretroEngine.i.playerScript.characterId, Mathf.FloorToInt(ElretroEngine.i.StageElapsed));
 
 		string log = ElretroEngine.i.playerScript.data.name+"\t"+
@@ -136,7 +138,8 @@ public class ResultScript : MonoBehaviour {
 						ElretroEngine.i.Score+"\t"+
 						SystemInfo.deviceName;
 
-		StartCoroutine("SendReport", log);
+		if(!Reported) StartCoroutine("SendReport", log);
+		Reported = true;
 
 
 		// List order decides the top-to-bottom order of the buttons.

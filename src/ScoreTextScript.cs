@@ -37,7 +37,7 @@ public class ScoreTextScript : MonoBehaviour {
 
 	public void Reset()
 	{
-		currentScore = 0;
+		currentScore = -1;
 	}
 
 	// Update is called once per frame

@@ -154,6 +154,7 @@ public class VoxelTileScript : MonoBehaviour
 
         // The integer Random.Range excludes its upper bound, so tileRand is 0 or 1.
         int tileRand = UnityEngine.Random.Range(0, 2);
+        if (voxelTile != null) Destroy(voxelTile);
         voxelTile = (GameObject)Instantiate(GameConfig.GetVoxelTile(tileRand));
         
         voxelTile.transform.parent = transform;

@@ -1,6 +1,6 @@
 // Stand-in for the PicaVoxel voxel engine: volumes keep real voxel data per frame (nothing is
 // meshed or drawn), batches collect voxels, and the particle system records the particles it
-// spawns (position, velocity from the caller's function) instead of drawing them.
+// spawns (position, colour, velocity from the caller's function) instead of drawing them.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -59,6 +59,7 @@ namespace PicaVoxel
     public struct Particle
     {
         public Vector3 Position, Velocity;
+        public Color32 Color;
     }
 
     public class VoxelParticleSystem : MonoBehaviour
@@ -72,13 +73,13 @@ namespace PicaVoxel
         public void SpawnBatch(Batch batch, Func<Vector3, Vector3> velocityFn)
         {
             foreach (BatchVoxel v in batch.Voxels)
-                Spawned.Add(new Particle { Position = v.WorldPosition, Velocity = velocityFn(v.WorldPosition) });
+                Spawned.Add(new Particle { Position = v.WorldPosition, Color = v.Voxel.Color, Velocity = velocityFn(v.WorldPosition) });
         }
 
         public void SpawnBatch2Param(Batch batch, Func<Vector3, Vector3, Vector3> velocityFn, Vector3 basePos)
         {
             foreach (BatchVoxel v in batch.Voxels)
-                Spawned.Add(new Particle { Position = v.WorldPosition, Velocity = velocityFn(v.WorldPosition, basePos) });
+                Spawned.Add(new Particle { Position = v.WorldPosition, Color = v.Voxel.Color, Velocity = velocityFn(v.WorldPosition, basePos) });
         }
     }
 }

@@ -61,6 +61,7 @@ public class ConfigTests
             Assert.Equal(piece.index, w.tileIndex);
             Assert.Equal(piece.index * 1000, w.id - w.id % 1000);
             Assert.Equal(GameConfig.GetWaterData(w.tileIndex, w.col, w.row).Value.id, w.id);
+            Assert.Contains(w, piece.WaterList);
         }
     }
 
@@ -94,6 +95,10 @@ public class ConfigTests
         Assert.True(GameConfig.IsWaterTile(col, row));
         Assert.True(GameConfig.IsWaterTile(col - 64, row + 64));
         Assert.True(GameConfig.IsWaterByPosition(col * 40 + 3, row * 40 - 3));
+        // Off the centre, the neighbour on that side decides: a rectangle's corner cell has water
+        // to its right and none to its left.
+        Assert.True(GameConfig.IsWaterByPosition(col * 40 + 10, row * 40 + 10));
+        Assert.False(GameConfig.IsWaterByPosition(col * 40 - 10, row * 40 - 10));
         Assert.False(GameConfig.IsWaterTile(0, row));
         Assert.False(GameConfig.IsWaterByPosition(0, row * 40));
     }

@@ -8,7 +8,7 @@ using static Play;
 public class DestructorTests
 {
     /// <summary>A new building of that type beside the runner on the main screen, started.</summary>
-    static ObstacleScript Building(int index)
+    static ObstacleScript Building(int index, bool start = true)
     {
         Boot();
         GameObject go = Object.Instantiate(GameConfig.GetObstacle("OBS_" + index));
@@ -16,7 +16,7 @@ public class DestructorTests
         go.transform.position = Player.transform.position + new Vector3(100, 0, 0);
         ObstacleScript obs = go.GetComponent<ObstacleScript>();
         obs.ParseData(new ObstacleData { index = index, name = "OBS_" + index });
-        Frame();
+        if (start) Frame();
         return obs;
     }
 
@@ -57,6 +57,7 @@ public class DestructorTests
         int particles = Particles;
         destructor.Destruct(mode);
         Assert.Equal(topLeft, Active(obs, 9));
+        Assert.Equal(particles, Particles);
 
         Wait(0.5f);
         Assert.All(Enumerable.Range(2, 8), y => Assert.Equal(0, Active(obs, y)));
@@ -68,6 +69,35 @@ public class DestructorTests
         Wait(3);
         Assert.Null(obs.transform.Find("VS").GetComponent<Volume>());
         Assert.False(destructor.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void ADestructBeforeTheFirstFrameStillRunsToTheEnd()
+    {
+        DestructorCircularFall destructor = Destructor(Building(1, start: false));
+        destructor.Destruct(CustomDestructMode.MODE_EXPLODE);
+        Wait(3.5f);
+        Assert.False(destructor.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void ADirectionalBlastIsCentredOnTheSideItIsAimedAt()
+    {
+        DestructorCircularFall destructor = Destructor(Building(1));
+        destructor.DestructDirectional(Vector3.left);
+        Assert.Equal(new Vector3(-6, 0, 0), destructor.transform.localPosition);
+    }
+
+    [Fact]
+    public void ASecondSmashReplaysTheCachedDebrisInTheBuildingsColour()
+    {
+        ObstacleScript obs = Building(1);
+        obs.Destruct();
+        int particles = Particles;
+        obs.Destruct();
+        Color32 colour = ElretroUtil.HexToColor(obs.config.colorHex);
+        Assert.NotEmpty(VoxelParticleSystem.Instance.Spawned.Skip(particles));
+        Assert.All(VoxelParticleSystem.Instance.Spawned.Skip(particles), p => Assert.Equal(colour, p.Color));
     }
 
     [Fact]
@@ -83,8 +113,11 @@ public class DestructorTests
         int particles = Particles;
         Frame();
         Frame();
+        Assert.Equal(100, Active(obs, 0));
+        Wait(0.05f);
         Assert.All(Enumerable.Range(0, 10), y => Assert.Equal(y < 4 ? 0 : 100, Active(obs, y)));
-        Assert.True(Particles > particles);
+        // Each layer's outline crumbles once: 30, 32, 32 and 30 voxels.
+        Assert.Equal(particles + 124, Particles);
         Wait(0.3f);
         Assert.All(Enumerable.Range(0, 10), y => Assert.Equal(0, Active(obs, y)));
         Assert.False(floors.activeSelf);

@@ -162,6 +162,19 @@ public class UiTests
     }
 
     [Fact]
+    public void TheScoreLabelFollowsTheScoreAndAResetAtZeroRedrawsIt()
+    {
+        Run();
+        Engine.EarnScore(5);
+        Frame();
+        Assert.Equal("5", Text("UI Root/GameUI/ScoreText"));
+        Engine.Score = 0;
+        Find("ScoreText").GetComponent<ScoreTextScript>().Reset();
+        Frame();
+        Assert.Equal("0", Text("UI Root/GameUI/ScoreText"));
+    }
+
+    [Fact]
     public void EachEarningShowsItsValueOnTheCoinEffectUntilTheRunEnds()
     {
         Run();
@@ -300,6 +313,7 @@ public class UiTests
         Assert.Equal("+30 COINS", Text("CoinReward/Label"));
         Assert.InRange(ElretroUserData.i.LeftTribute(), 6 * 3600 - 60, 6 * 3600);
         Wait(2);
+        Assert.Equal(1, ElretroUserData.i.PlayCount);
         Assert.Matches(@"^[56]:\d\d:\d\d$", Text("ResultContainer/ResultBtn_Tribute/Label"));
         Assert.Equal("AD,Tribute", Offers());
     }

@@ -33,8 +33,9 @@ namespace PicaVoxel
    
 	    void Start ()
 	    {
-            // Start resets the radius to StartRadius and clears launchDestroy, so a Destruct call
-            // made before Start is cancelled.
+            // Start resets the radius to StartRadius, unless a Destruct call that activated this
+            // object has already launched the steps.
+            if (launchDestroy) return;
             AutoGenerateRadius();
             radius = StartRadius;
             launchDestroy = false;
@@ -77,8 +78,7 @@ namespace PicaVoxel
             // multiplier 4, it grows 0.4 units every StepDelay.
             radius += PicaVoxelVolume.VoxelSize * (float)radiusMultiplier;
             bool showParticle = true;
-            // The first step spawns no particle. The flag is only passed on and logged by
-            // Destruct(bool), so it has no effect on the spawn.
+            // The first step spawns no particle.
             if (explodeSteps == 0) showParticle = false;
             else showParticle = true;
             explodeSteps += 1;
@@ -110,15 +110,15 @@ namespace PicaVoxel
         }
         /// <summary>
         /// Unlike Destruct, no step runs immediately. The first step waits for Update and
-        /// StepDelay. AutoGenerateRadius runs before explodeDirection is set, so it positions using
-        /// the previous direction.
+        /// StepDelay. explodeDirection is set first, so AutoGenerateRadius places the centre on that
+        /// side.
         /// </summary>
         public void DestructDirectional(Vector3 inputVector)
         {
             IsDestroyed = true; 
             ExplodeMode = CustomDestructMode.MODE_DIRECTIONAL;
-            AutoGenerateRadius();
             explodeDirection = inputVector;
+            AutoGenerateRadius();
             currentTime = 0f;
             launchDestroy = true;
             gameObject.SetActive(true);
@@ -396,7 +396,7 @@ namespace PicaVoxel
 			    }
 		    }
 
-		    if (CreateParticles && batch.Voxels.Count > 0 && VoxelParticleSystem.Instance != null)
+		    if (showParticleInput && CreateParticles && batch.Voxels.Count > 0 && VoxelParticleSystem.Instance != null)
             {
                 if (ExplodeMode == CustomDestructMode.MODE_FALL)
                     VoxelParticleSystem.Instance.SpawnBatch(batch, funcPosTransform);
@@ -426,9 +426,8 @@ namespace PicaVoxel
                 }
                 else
                 {
-                    // This branch does not mark the chunk dirty. The change only appears when a
-                    // neighbouring voxel in the same chunk dirties it.
                     frame.Voxels[x + PicaVoxelVolume.XSize * (y + PicaVoxelVolume.YSize * z)].State = VoxelState.Hidden;
+                    frame.SetChunkAtVoxelPositionDirty(x, y, z);
                 }
             }
         }

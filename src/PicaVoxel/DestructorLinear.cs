@@ -52,9 +52,7 @@ public class DestructorLinear : MonoBehaviour {
 
     private void ThreadFloor()
     {
-        // currentTime also grows in Update, so it advances by twice the frame delta and steps come
-        // about every StepDelay/2.
-        currentTime += Time.deltaTime;
+        // currentTime grows in Update, so steps come about every StepDelay.
         if (currentTime >= StepDelay)
         {
             currentTime = 0;
@@ -74,8 +72,8 @@ public class DestructorLinear : MonoBehaviour {
         Batch batch = new Batch(PicaVoxelVolume);
         for (int i = 0; i < step; i++)
         {
-            // All layers of one step share a single batch, and each DestructOnY call spawns from
-            // that same batch. Later layers in a step may therefore respawn earlier voxels again.
+            // All layers of one step share a single batch. Each DestructOnY call spawns its own
+            // layer's voxels and then clears the batch.
             DestructOnY(floor + i, batch);
         }
         batch.Dispose();
@@ -127,10 +125,11 @@ public class DestructorLinear : MonoBehaviour {
             for (var z = 0; z < PicaVoxelVolume.ZSize; z++)
             {
                 // Every skipCount-th column is hidden with no particle, whether it was active or
-                // not. Chunks are not marked dirty here.
+                // not.
                 if ((z + skipmod) % skipCount == 0)
                 {
                     frame.Voxels[x + PicaVoxelVolume.XSize * (y + PicaVoxelVolume.YSize * z)].State = VoxelState.Hidden;
+                    frame.SetChunkAtVoxelPositionDirty(x, y, z);
                 }
                 else
                 {
@@ -158,6 +157,7 @@ public class DestructorLinear : MonoBehaviour {
                             // so only the nearest and farthest ones in this x row emit particles.
                             extMask.Add(z);
                             frame.Voxels[x + PicaVoxelVolume.XSize * (y + PicaVoxelVolume.YSize * z)].State = VoxelState.Hidden;
+                            frame.SetChunkAtVoxelPositionDirty(x, y, z);
                         }
                     }
                 }
@@ -190,6 +190,7 @@ public class DestructorLinear : MonoBehaviour {
         if (CreateParticles && batch.Voxels.Count > 0 && VoxelParticleSystem.Instance != null)
         {
             VoxelParticleSystem.Instance.SpawnBatch(batch, funcPosTransform);
+            batch.Voxels.Clear();
         }
     }
     private void DestructFloor(int floor)

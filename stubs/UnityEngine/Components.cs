@@ -125,7 +125,7 @@ namespace UnityEngine
 
         public void AddClip(AnimationClip newClip, string newName) { if (newClip != null) clipNames.Add(newName); }
         public void Play() => current = clip?.name;
-        public void Play(string animation) { if (clipNames.Contains(animation)) current = animation; }
+        public bool Play(string animation) { if (!clipNames.Contains(animation)) return false; current = animation; return true; }
         public void Play(string animation, AnimationPlayMode mode) => Play(animation);
         public void PlayQueued(string animation) { }
         public void Stop() => current = null;

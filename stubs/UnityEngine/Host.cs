@@ -81,8 +81,6 @@ namespace UnityEngine
             CheckTriggers();
             foreach (MonoBehaviour mb in live)
                 if (mb.started && IsRunning(mb)) Send(mb, "LateUpdate");
-            foreach (MonoBehaviour mb in live)
-                if (mb.started && IsRunning(mb)) Send(mb, "OnGUI");
             FlushDestroyed();
             Input.Clear();
             List<string> scenes = pendingScenes;

@@ -72,17 +72,10 @@ namespace UnityEngine
         }
     }
 
-    public struct Resolution
-    {
-        public int width;
-        public int height;
-    }
-
     public static class Screen
     {
         public static int width { get; private set; } = 1024;
         public static int height { get; private set; } = 600;
-        public static Resolution currentResolution => new Resolution { width = width, height = height };
 
         public static void SetResolution(int w, int h, bool fullscreen)
         {
