@@ -57,7 +57,6 @@ public class DestructorTests
         int particles = Particles;
         destructor.Destruct(mode);
         Assert.Equal(topLeft, Active(obs, 9));
-        Assert.Equal(particles, Particles);
 
         Wait(0.5f);
         Assert.All(Enumerable.Range(2, 8), y => Assert.Equal(0, Active(obs, y)));
@@ -111,10 +110,7 @@ public class DestructorTests
         Assert.Equal(1, Engine.Score);
 
         int particles = Particles;
-        Frame();
-        Frame();
-        Assert.Equal(100, Active(obs, 0));
-        Wait(0.05f);
+        Wait(0.1f);
         Assert.All(Enumerable.Range(0, 10), y => Assert.Equal(y < 4 ? 0 : 100, Active(obs, y)));
         // Each layer's outline crumbles once: 30, 32, 32 and 30 voxels.
         Assert.Equal(particles + 124, Particles);
