@@ -61,7 +61,7 @@ public class CharacterInventoryNested : MonoBehaviour
 		btnRestore = UI.transform.FindChild("btnRestore").gameObject;
 
 
-		ElretroEngine.i.inventory = this.gameObject.transform.GetComponent<CharacterInventoryNested>();
+		ElretroEngine.i.inventory = this;
 
 	}
 	void OnEnable()

@@ -16,7 +16,7 @@ public class ItemScript : MonoBehaviour {
 		progressSprite = icon.transform.GetComponent<UISprite>();
 		// Registers with the engine before hiding itself; Update does not run until SetItem
 		// activates it.
-		ElretroEngine.i.itemScript = transform.GetComponent<ItemScript>();
+		ElretroEngine.i.itemScript = this;
 		gameObject.SetActive (false);
 	}
 

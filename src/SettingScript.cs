@@ -19,7 +19,7 @@ public class SettingScript : MonoBehaviour {
 
 		// The panel registers itself with the engine and then hides. Reset is the way it is shown
 		// again.
-		ElretroEngine.i.settingPanel = gameObject.transform.GetComponent<SettingScript>();
+		ElretroEngine.i.settingPanel = this;
 
 		gameObject.SetActive(false);
 	}
