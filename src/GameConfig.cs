@@ -516,7 +516,7 @@ public class GameConfig
 		// Recorded before spawning, so later HandleWaterMap calls for other cells of the same
 		// rectangle skip it.
 		DrawnWaterList.Add(data);
-		GameObject s = CacheManager.i.GetObject("misc","WaterObject") as GameObject;
+		GameObject s = CacheManager.i.GetObject("misc","WaterObject");
 		s.transform.GetComponent<WaterObjectScript>().ParseData(data);
 		position.x += offsetX * 40.0f;		
 		position.z += offsetY * 40.0f;

@@ -21,14 +21,14 @@ public class HumanScript : MonoBehaviour {
 		// Overrides the inspector value; the integer range excludes 20, so this gives 10 to 19.
 		deadCount = Random.Range (10, 20);
 
-		((Animation)transform.GetChild (0).GetComponent<Animation>()).Play();
+		transform.GetChild (0).GetComponent<Animation>().Play();
 		for (int i=0; i<transform.childCount; i++) {
 
 			// Children named "body" are hidden and "newbody" children are animated.
 			if(transform.GetChild(i).gameObject.name.StartsWith ("body")){
 				transform.GetChild(i).gameObject.SetActive(false);
 			}else if(transform.GetChild(i).gameObject.name.StartsWith ("newbody")){
-				((Animation)transform.GetChild (i).GetComponent<Animation>()).Play();
+				transform.GetChild (i).GetComponent<Animation>().Play();
 			}
 		}
 	}

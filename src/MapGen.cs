@@ -635,7 +635,7 @@ public class MapGen : MonoBehaviour
 		// schedules itself every second no matter what.
 		if (missileCount < 20)
 		{
-			GameObject m = GameObject.Instantiate (missileOrigin) as GameObject;
+			GameObject m = GameObject.Instantiate (missileOrigin);
 			Vector3 newPos = new Vector3 (20, 10, 0);
 			
 			m.transform.position = newPos;
@@ -660,23 +660,23 @@ public class MapGen : MonoBehaviour
 		// The QuadTile prefab is loaded once and cached on ElretroEngine. Later calls only clone it.
 		if ( ElretroEngine.i.BaseSpriteTile == null )
 			ElretroEngine.i.BaseSpriteTile = Resources.Load("QuadTile") as GameObject;
-		return Instantiate(ElretroEngine.i.BaseSpriteTile) as GameObject;
+		return Instantiate(ElretroEngine.i.BaseSpriteTile);
 	}
 
 	private GameObject GetGraphicTile ()
 	{
-		GameObject go = Instantiate(graphicTileObject) as GameObject;
+		GameObject go = Instantiate(graphicTileObject);
 		return go;
 	}
 
 	private GameObject GetVoxelTile ()
 	{
-		return Instantiate(voxelTileObject) as GameObject;
+		return Instantiate(voxelTileObject);
 	}
 
 	private GameObject GetMapTile(int index)
 	{	
-		GameObject go = Instantiate(tileObject) as GameObject;
+		GameObject go = Instantiate(tileObject);
 
 		go.isStatic = true;
 		ElretroUtil.ObsStaticRecursive (go);
@@ -991,12 +991,12 @@ public class MapGen : MonoBehaviour
 				if ( mapData.IsSingle( obsData.index ) )
 				{
 					// load the single
-					go = Instantiate(mapData.GetResLink(obsData.index)) as GameObject;
+					go = Instantiate(mapData.GetResLink(obsData.index));
 				}
 			}
 			else
 			{
-				go = Instantiate(mapData.GetInstRef(obsData.index)) as GameObject;
+				go = Instantiate(mapData.GetInstRef(obsData.index));
 			}			
 			
 			go.SetActive (true);
@@ -1083,7 +1083,7 @@ public class MapGen : MonoBehaviour
 
 		ElretroEngine.i.speedMeterScript.Reset ();
 		// The prefab path is built from the id, so id 3 loads "characters/CHA_3".
-		MyFirstRobot = Instantiate(Resources.Load("characters/CHA_" + data) as GameObject) as GameObject;
+		MyFirstRobot = Instantiate(Resources.Load("characters/CHA_" + data) as GameObject);
 		MyFirstRobot.transform.parent = this.transform;				
 		MyFirstRobot.transform.position = new Vector3(0,0,600);	
 		MyFirstRobot.transform.localScale = Vector3.one;

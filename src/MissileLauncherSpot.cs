@@ -24,7 +24,7 @@ public class MissileLauncherSpot : MonoBehaviour
 			return ;
 		
 		Debug.Log(" Shoot : " + rotation);
-		GameObject missile = (GameObject)Instantiate(GameConfig.GetEnemyByName("Enemy_Missile"));
+		GameObject missile = Instantiate(GameConfig.GetEnemyByName("Enemy_Missile"));
 		missile.transform.parent = ElretroEngine.i.ObstacleContainer.transform;
 
 		// TransformPoint(Vector3.zero) gives the launcher's world position; only x and z are kept.
@@ -39,7 +39,7 @@ public class MissileLauncherSpot : MonoBehaviour
 		if(!ElretroEngine.i.IsPlaying)
 			return ;
 
-		GameObject missile = (GameObject)Instantiate(GameConfig.GetEnemyByName("Enemy_hommingMissile"));
+		GameObject missile = Instantiate(GameConfig.GetEnemyByName("Enemy_hommingMissile"));
 		missile.transform.GetComponent<EnemyHommingMissileScript>().target = target;
 		// Any caller pitch is replaced by a random tilt between -9 and -5 degrees.
 		rotation.x = Random.Range(-9f,-5f);
@@ -60,7 +60,7 @@ public class MissileLauncherSpot : MonoBehaviour
 		if(!ElretroEngine.i.IsPlaying)
 			return ;
 
-		GameObject bullet = (GameObject)Instantiate(GameConfig.GetEnemyByName("Enemy_Bullet"));
+		GameObject bullet = Instantiate(GameConfig.GetEnemyByName("Enemy_Bullet"));
 		bullet.transform.parent = ElretroEngine.i.ObstacleContainer.transform;
 		
 		Vector3 pos = transform.TransformPoint(Vector3.zero);

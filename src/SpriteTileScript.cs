@@ -23,7 +23,7 @@ public class SpriteTileScript : MonoBehaviour {
 	private List<GameObject> Obstacles = new List<GameObject>();
 
 	void Awake () {
-		tileRenderer = (MeshRenderer)this.transform.GetComponent ("MeshRenderer");
+		tileRenderer = this.transform.GetComponent<MeshRenderer>();
 	}
 	
 	// Use this for initialization
@@ -111,9 +111,9 @@ public class SpriteTileScript : MonoBehaviour {
 					// Destroyed obstacles use the shared debris prefab instead of "OBS_" plus the
 					// index.
 					if(data.Value.destroyed == true){
-						ga = (GameObject)Instantiate(GameConfig.GetDebris());
+						ga = Instantiate(GameConfig.GetDebris());
 					}else{
-						ga = (GameObject)Instantiate(GameConfig.GetObstacle(prefabString));
+						ga = Instantiate(GameConfig.GetObstacle(prefabString));
 					}
 					// The offsets run from -2 to 1, so cell 8 in tile col 2 sits at x = -2, 20
 					// units left of the tile centre.
@@ -125,7 +125,7 @@ public class SpriteTileScript : MonoBehaviour {
 					// Grid y maps to world z, and the height is always 0.
 					Vector3 pos = new Vector3(this.transform.position.x + x*10f,0f,this.transform.position.z + y*10);
 					ga.transform.localPosition = pos;
-					((ObstacleScript)ga.transform.GetComponent("ObstacleScript")).ParseData(data.Value);
+					ga.transform.GetComponent<ObstacleScript>().ParseData(data.Value);
 					Obstacles.Add(ga); 
 				}	
 			}
@@ -179,10 +179,10 @@ public class SpriteTileScript : MonoBehaviour {
 		m.uv = nUV;
 
 		// Get references and set our variable values
-		MeshFilter filter = (MeshFilter) GetComponent("MeshFilter");
-		tileRenderer = (MeshRenderer)this.transform.GetComponent ("MeshRenderer");
+		MeshFilter filter = GetComponent<MeshFilter>();
+		tileRenderer = this.transform.GetComponent<MeshRenderer>();
 
-		MeshCollider collider = (MeshCollider)GetComponent("MeshCollider");
+		MeshCollider collider = GetComponent<MeshCollider>();
 
 		// assign our generated mesh to the mesh filter object
 		filter.mesh = m; 
@@ -201,7 +201,7 @@ public class SpriteTileScript : MonoBehaviour {
 		tileIndex = index;
 		tileRotation = rot;
 
-		tileRenderer = (MeshRenderer)this.transform.GetComponent ("MeshRenderer");
+		tileRenderer = this.transform.GetComponent<MeshRenderer>();
 
 		Material[] mats = new Material[] {GameConfig.GetTileMaterial (tileIndex)
 			};

@@ -155,7 +155,7 @@ public class VoxelTileScript : MonoBehaviour
         // The integer Random.Range excludes its upper bound, so tileRand is 0 or 1.
         int tileRand = UnityEngine.Random.Range(0, 2);
         if (voxelTile != null) Destroy(voxelTile);
-        voxelTile = (GameObject)Instantiate(GameConfig.GetVoxelTile(tileRand));
+        voxelTile = Instantiate(GameConfig.GetVoxelTile(tileRand));
         
         voxelTile.transform.parent = transform;
         voxelTile.transform.localPosition = new Vector3(0, 17.5f, 0);

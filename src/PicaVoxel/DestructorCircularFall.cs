@@ -76,7 +76,7 @@ namespace PicaVoxel
             currentTime = 0;
             // The radius grows by radiusMultiplier voxels each step. With VoxelSize 0.1 and
             // multiplier 4, it grows 0.4 units every StepDelay.
-            radius += PicaVoxelVolume.VoxelSize * (float)radiusMultiplier;
+            radius += PicaVoxelVolume.VoxelSize * radiusMultiplier;
             bool showParticle = true;
             // The first step spawns no particle.
             if (explodeSteps == 0) showParticle = false;
@@ -321,7 +321,7 @@ namespace PicaVoxel
             int fireCount = UnityEngine.Random.Range(1,3);
             for (int i = 0; i < fireCount; i++)
             {
-                var go = (GameObject)Instantiate(GameConfig.FireFlame());
+                var go = Instantiate(GameConfig.FireFlame());
                 go.transform.parent = PicaVoxelVolume.transform;
                 
                 go.transform.localPosition = this.GetRandomPosition();
@@ -346,7 +346,7 @@ namespace PicaVoxel
             int HumanCount = UnityEngine.Random.Range(1, 2);
             for (int i = 0; i < HumanCount; i++)
             {
-                var go = (GameObject)Instantiate(GameConfig.GetHuman());
+                var go = Instantiate(GameConfig.GetHuman());
                 go.transform.parent = PicaVoxelVolume.transform;
                 go.transform.localPosition = this.GetRandomPosition();
             }

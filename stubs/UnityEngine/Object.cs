@@ -81,13 +81,6 @@ namespace UnityEngine
             return default;
         }
 
-        public Component GetComponent(string type)
-        {
-            foreach (Component c in components)
-                if (c.GetType().Name == type && !c.destroyed) return c;
-            return null;
-        }
-
         public bool CompareTag(string value) => tag == value;
 
         /// <summary>Calls the method on every script of this object and its children.</summary>
@@ -108,7 +101,6 @@ namespace UnityEngine
         public string tag => gameObject.tag;
 
         public T GetComponent<T>() => gameObject.GetComponent<T>();
-        public Component GetComponent(string type) => gameObject.GetComponent(type);
     }
 
     public class Behaviour : Component
