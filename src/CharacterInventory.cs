@@ -219,11 +219,7 @@ public class CharacterInventory : MonoBehaviour {
             ElretroUtil.RecursiveSetLayer(characterSelected, LayerSelection);
         }
 
-        int baseLine = currentIndex;
-
-        int moveTo = baseLine + step;
-
-        SlideToTarget(moveTo);
+        SlideToTarget(currentIndex + step);
     }
 
     private void SlideToTarget(int targetIndex)
@@ -233,8 +229,6 @@ public class CharacterInventory : MonoBehaviour {
 
         if (targetIndex >= totalCharacters)
             targetIndex = totalCharacters - 1;
-
-        int step = Mathf.Abs(targetIndex - currentIndex);
 
         tween = LeanTween.move(container, new Vector3(-targetIndex * gap, 0f, targetIndex * gap), 0.15f);
         tween.setOnComplete(onFinishedSlide);

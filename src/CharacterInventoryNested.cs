@@ -455,8 +455,6 @@ public class CharacterInventoryNested : MonoBehaviour
 		}else
 		if (touch.phase==TouchPhase.Ended)
 		{
-			Vector2 analyzeDeltaP = touch.deltaPosition * Time.deltaTime / touch.deltaTime;
-
 			EndSlide(0f);
 		}
 
@@ -486,8 +484,7 @@ public class CharacterInventoryNested : MonoBehaviour
 			ElretroUtil.RecursiveSetLayer(characterSelected,LayerSelection);
 		}
 
-		int nextgo = (currentIndex+step);
-		SlideToTarget(nextgo);
+		SlideToTarget(currentIndex+step);
 	}
 
 	private void SlideToTarget(int targetIndex)
@@ -500,7 +497,6 @@ public class CharacterInventoryNested : MonoBehaviour
 		{
 			targetIndex = totalCharacters;
 		}
-		int val = Mathf.Abs(targetIndex - currentIndex);
 		LeanTween.cancel(container);
 		tween = LeanTween.moveLocal(container,new Vector3(-targetIndex*gap,0,targetIndex*gap),0.1f);
 		tween.setOnComplete(onFinishedSlide);

@@ -678,16 +678,14 @@ public class ElretroEngine
     {
         // Each debris piece's target is its offset from the base, jittered within radius 2, then
         // scaled by 1.5 to 3.
-        Vector3 toBePos = (pos - basePos + (UnityEngine.Random.insideUnitSphere * 2.0f)) * UnityEngine.Random.Range(1.5f, 3.0f);
-        return toBePos;
+        return (pos - basePos + (UnityEngine.Random.insideUnitSphere * 2.0f)) * UnityEngine.Random.Range(1.5f, 3.0f);
     }
 
     public void RemoveAllEnemy()
     {
         for (int i = 0; i < EnemyList.Count; i++)
         {
-            GameObject go = EnemyList[i];
-            UnityEngine.Object.Destroy(go);
+            UnityEngine.Object.Destroy(EnemyList[i]);
         }
         
         EnemyList = new List<GameObject>();

@@ -383,11 +383,7 @@ public class GameConfig
 
 		MapData data = (GeneratedMap[tileIndexX + "_" + tileIndexY]) as MapData;
 
-		string td = data.TileConfig;
-
-		string str = td[localPositionY * 64 + localPositionX].ToString();
-
-		return str;
+		return data.TileConfig[localPositionY * 64 + localPositionX].ToString();
 	}
 
 	public static string GetGraphicTileByPosition(float x, float y)
@@ -565,9 +561,7 @@ public class GameConfig
 		int localPositionY = mapPosY % TileHeight;
 		
 
-		MapData data = (GeneratedMap[tileIndexX + "_" + tileIndexY]) as MapData;
-		
-		return data;
+		return (GeneratedMap[tileIndexX + "_" + tileIndexY]) as MapData;
 	}
 
 	public static string GetGraphicTileIndex(int posX, int posY)
@@ -690,9 +684,7 @@ public class GameConfig
 
         string index = GetMapIndex(tileIndexX, tileIndexY);
 
-		ObstacleData? obData = (ObstacleData?)((MapData)GeneratedMap[index]).ObstacleTable[localPositionX + "x" + localPositionY];
-
-        return obData;
+		return (ObstacleData?)((MapData)GeneratedMap[index]).ObstacleTable[localPositionX + "x" + localPositionY];
 	}
 
 	private static List<Material> CachedMaterialList;
@@ -739,7 +731,7 @@ public class GameConfig
 			GlobalObstacleConfig obs = (GlobalObstacleConfig)pair.Value;
 			string path = "obstacles/" + obs.name;
 			GameObject obj = Resources.Load(path) as GameObject;
-			CacheObstaclePrefab("obstacles/" + obs.name, obj);
+			CacheObstaclePrefab(path, obj);
 		}
 	}
 

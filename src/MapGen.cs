@@ -665,8 +665,7 @@ public class MapGen : MonoBehaviour
 
 	private GameObject GetGraphicTile ()
 	{
-		GameObject go = Instantiate(graphicTileObject);
-		return go;
+		return Instantiate(graphicTileObject);
 	}
 
 	private GameObject GetVoxelTile ()
@@ -969,11 +968,9 @@ public class MapGen : MonoBehaviour
 		Invoke("SetTarget",0.1f);
 
 		MapData mapData = GameConfig.GetMapData ();
-		ObstacleData obsData;
 		
-		foreach (ObstacleData obsDataTemp in mapData.ObstacleList)
+		foreach (ObstacleData obsData in mapData.ObstacleList)
 		{
-			obsData = obsDataTemp;
 			GameObject go = null;
 			
 			// errored obsolete

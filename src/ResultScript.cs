@@ -249,10 +249,8 @@ public class ResultScript : MonoBehaviour {
 
 	void RateUs()
 	{
-		string _itunesLink = 	NPSettings.Application.StoreIdentifier;
-
 		//store application is a native service to rate the application.
-		NPBinding.Utility.OpenStoreLink(_itunesLink);
+		NPBinding.Utility.OpenStoreLink(NPSettings.Application.StoreIdentifier);
 
 		// The character reward comes one second after the store opens. ReceiveGeena then re-lays
 		// out the panel.

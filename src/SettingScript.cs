@@ -93,18 +93,15 @@ public class SettingScript : MonoBehaviour {
 	{
 		ElretroAnalytics.i.SendCustom(ElretroAnalytics.ELRETRO_FACEBOOK);
 
-		string fbUri = LinkFacebookApp;
-		string fbUrl = LinkFacebookAddress;
-		
 		// The web page is opened as well when no more than 1 s of level time passes across the
 		// app-link call.
 		float oldtime = Time.timeSinceLevelLoad;
 		
-		Application.OpenURL (fbUri);
+		Application.OpenURL (LinkFacebookApp);
 
 		if (Time.timeSinceLevelLoad-oldtime <= 1f)
 		{
-			Application.OpenURL (fbUrl);
+			Application.OpenURL (LinkFacebookAddress);
 		}
 	}
 

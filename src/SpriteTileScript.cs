@@ -35,8 +35,7 @@ public class SpriteTileScript : MonoBehaviour {
 	/// </summary>
 	public void Remove () {
 		for (int i=0;i<Obstacles.Count;i++) {
-			GameObject ga = Obstacles[i];
-			Destroy(ga);
+			Destroy(Obstacles[i]);
 		}
 	}
 

@@ -36,8 +36,7 @@ public class VoxelTileScript : MonoBehaviour
     {
         for (int i = 0; i < Obstacles.Count; i++)
         {
-            GameObject go = Obstacles[i];
-            Destroy(go);
+            Destroy(Obstacles[i]);
         }
     }
 

@@ -445,16 +445,14 @@ namespace PicaVoxel
 	    {
             // Particles fly outward from the centre with jitter, and their speed is scaled
             // randomly between 1.5 and 3 times the offset.
-            Vector3 f = (pos - transform.position + UnityEngine.Random.insideUnitSphere * 2f) * UnityEngine.Random.Range(1.5f, 3f);
-            return f;
+            return (pos - transform.position + UnityEngine.Random.insideUnitSphere * 2f) * UnityEngine.Random.Range(1.5f, 3f);
         }
 
         Vector3 funcPosDirectional(Vector3 pos)
         {
             // The push is twice the offset from the centre plus a fixed pull of 5 along
             // explodeDirection.
-            Vector3 f = (pos - transform.position)*2f + explodeDirection * 5f;
-            return f;
+            return (pos - transform.position)*2f + explodeDirection * 5f;
         }
     }
 }

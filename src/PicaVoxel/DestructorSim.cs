@@ -82,8 +82,7 @@ namespace PicaVoxel
         {
             // Offset from this object plus up to 2 units of random scatter, scaled by 1.5 to 3, so
             // farther voxels get larger results.
-            Vector3 finalPos = (pos - transform.position + Random.insideUnitSphere * 2.0f) * Random.Range(1.5f, 3.0f);
-            return finalPos;
+            return (pos - transform.position + Random.insideUnitSphere * 2.0f) * Random.Range(1.5f, 3.0f);
         }
     }
 }
