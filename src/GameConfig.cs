@@ -388,8 +388,8 @@ public class GameConfig
 
 	public static string GetGraphicTileByPosition(float x, float y)
 	{
-		int posX = Mathf.RoundToInt(x / 40.0f);
-		int posY = Mathf.RoundToInt(y / 40.0f);
+		int posX = Mathf.RoundToInt(x / TileSize);
+		int posY = Mathf.RoundToInt(y / TileSize);
 
 		return GetGraphicTileIndex(posX, posY);
 	}
@@ -408,8 +408,8 @@ public class GameConfig
 	/// </summary>
 	public static bool IsWaterByPosition2(float x, float y)
 	{
-		int posX = Mathf.RoundToInt(x / 40.0f);
-    	int posY = Mathf.RoundToInt(y / 40.0f);
+		int posX = Mathf.RoundToInt(x / TileSize);
+    	int posY = Mathf.RoundToInt(y / TileSize);
 
 		string i = GetGraphicTileIndex(posX, posY);
 		int index = ElretroUtil.ParseTileIndex(int.Parse(i));
@@ -420,8 +420,8 @@ public class GameConfig
 		if (! ret)
 			return false;
 
-		float distX = (posX*40) - x;
-		float distY = (posY*40) - y;
+		float distX = (posX*TileSize) - x;
+		float distY = (posY*TileSize) - y;
 
 		Debug.Log ("IsWaterByPosition2 : " + x + "/" + posX + "/" + distX + "    =    " + y + "/" + posY + "/" + distY);
 
@@ -514,8 +514,8 @@ public class GameConfig
 		DrawnWaterList.Add(data);
 		GameObject s = CacheManager.i.GetObject("misc","WaterObject");
 		s.transform.GetComponent<WaterObjectScript>().ParseData(data);
-		position.x += offsetX * 40.0f;		
-		position.z += offsetY * 40.0f;
+		position.x += offsetX * TileSize;		
+		position.z += offsetY * TileSize;
 
 		s.transform.position = position;
 		s.transform.parent = ElretroEngine.i.ObstacleContainer.transform;
@@ -594,8 +594,8 @@ public class GameConfig
 
 		MapData data = (GeneratedMap[tileIndexX + "_" + tileIndexY]) as MapData;
 		
-		// TileList is read row by row with a stride of 16, one row per TileWidth cells.
-		return data.TileList[localPositionY * 16 + localPositionX];
+		// TileList is read row by row, TileWidth codes a row.
+		return data.TileList[localPositionY * TileWidth + localPositionX];
 	}
 
 	public static Color GetTileColor(string hex)

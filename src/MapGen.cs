@@ -275,7 +275,7 @@ public class MapGen : MonoBehaviour
 		MainScreen.transform.GetComponent<MainScreenScript> ().Hide ();
 		// This starts from 40, the default size, and grows to 70. easeOutBack overshoots the
 		// target briefly before settling.
-		LeanTween.value (gameObject, 40, CameraTargetSize, 1.5f).setOnUpdate (setCameraDistance).tweenType = LeanTweenType.easeOutBack;
+		LeanTween.value (gameObject, CameraDefaultSize, CameraTargetSize, 1.5f).setOnUpdate (setCameraDistance).tweenType = LeanTweenType.easeOutBack;
 		IsGameStarted = true;
 		GameUI.SetActive (true);
 
@@ -447,22 +447,22 @@ public class MapGen : MonoBehaviour
 			{
 				if (y < 0.5f)
 				{
-					playerScript.ChangeDir ("DIR_LEFT");
+					playerScript.ChangeDir (PlayerScript.DIR_LEFT);
 				}
 				else
 				{
-					playerScript.ChangeDir ("DIR_UP");
+					playerScript.ChangeDir (PlayerScript.DIR_UP);
 				}
 			}
 			else
 			{
 				if (y < 0.5f)
 				{
-					playerScript.ChangeDir ("DIR_DOWN");
+					playerScript.ChangeDir (PlayerScript.DIR_DOWN);
 				}
 				else
 				{
-					playerScript.ChangeDir ("DIR_RIGHT");
+					playerScript.ChangeDir (PlayerScript.DIR_RIGHT);
 				}
 			}
 		}
@@ -536,7 +536,7 @@ public class MapGen : MonoBehaviour
 		// 59 gives 1.475, which rounds to 1, and x = 61 gives 1.525, which rounds to 2, so
 		// crossing x = 60 triggers one rebuild.
 		if ( ReadyTile )
-			if(characterBaseX != Mathf.RoundToInt(MyFirstRobot.transform.position.x / 40.0f) || characterBaseZ != Mathf.RoundToInt(MyFirstRobot.transform.position.z / 40.0f))
+			if(characterBaseX != Mathf.RoundToInt(MyFirstRobot.transform.position.x / GameConfig.TileSize) || characterBaseZ != Mathf.RoundToInt(MyFirstRobot.transform.position.z / GameConfig.TileSize))
 				RenderSpriteTilesOnCharacter();
 	}
 
@@ -609,19 +609,19 @@ public class MapGen : MonoBehaviour
 	{
 		if ( direction == SwipeDirection.Down )
 		{
-			playerScript.ChangeDir("DIR_DOWN");
+			playerScript.ChangeDir(PlayerScript.DIR_DOWN);
 		}
 		else if ( direction == SwipeDirection.Up )
 		{
-			playerScript.ChangeDir("DIR_UP");
+			playerScript.ChangeDir(PlayerScript.DIR_UP);
 		}
 		else if ( direction == SwipeDirection.Left )
 		{
-			playerScript.ChangeDir("DIR_LEFT");
+			playerScript.ChangeDir(PlayerScript.DIR_LEFT);
 		}
 		else if ( direction == SwipeDirection.Right )
 		{
-			playerScript.ChangeDir("DIR_RIGHT");
+			playerScript.ChangeDir(PlayerScript.DIR_RIGHT);
 		}
 		else if ( direction == SwipeDirection.NULL )
 		{
@@ -696,9 +696,8 @@ public class MapGen : MonoBehaviour
 
 	private void RenderSpriteTilesOnCharacter()
 	{		
-		float tileSize = 40f;
-		characterBaseX = Mathf.RoundToInt(MyFirstRobot.transform.position.x / tileSize);
-		characterBaseZ = Mathf.RoundToInt(MyFirstRobot.transform.position.z / tileSize);
+		characterBaseX = Mathf.RoundToInt(MyFirstRobot.transform.position.x / GameConfig.TileSize);
+		characterBaseZ = Mathf.RoundToInt(MyFirstRobot.transform.position.z / GameConfig.TileSize);
 		string key = string.Empty;		
 
 		List<GameObject> garbageStack = new List<GameObject>();
@@ -752,8 +751,8 @@ public class MapGen : MonoBehaviour
 							tile.SetActive (true);
 							tile.transform.parent = ElretroEngine.i.TileContainer.transform;																									
 							
-							posVector.x = j * tileSize + 0.01f;
-							posVector.z = i * tileSize + 0.01f;						
+							posVector.x = j * GameConfig.TileSize + 0.01f;
+							posVector.z = i * GameConfig.TileSize + 0.01f;						
 							tile.transform.position = posVector;
 							GraphicListTable[key] = tile;
 							
@@ -771,8 +770,8 @@ public class MapGen : MonoBehaviour
 						{
 							GameObject tile = garbageStack[0];
 							
-							posVector.x = j * tileSize + 0.01f;
-							posVector.z = i * tileSize + 0.01f;
+							posVector.x = j * GameConfig.TileSize + 0.01f;
+							posVector.z = i * GameConfig.TileSize + 0.01f;
 							tile.transform.position = posVector;
 							
 							GraphicListTable[key] = tile;
@@ -821,11 +820,10 @@ public class MapGen : MonoBehaviour
 
 	private void RenderVoxelTilesOnCharacter()
 	{		
-		float tileSize = 40;
 		// This path floors instead of rounding and scans one cell less on the upper side than the
 		// sprite path does.
-		characterBaseX = Mathf.FloorToInt(MyFirstRobot.transform.position.x / tileSize);
-		characterBaseZ = Mathf.FloorToInt(MyFirstRobot.transform.position.z / tileSize);
+		characterBaseX = Mathf.FloorToInt(MyFirstRobot.transform.position.x / GameConfig.TileSize);
+		characterBaseZ = Mathf.FloorToInt(MyFirstRobot.transform.position.z / GameConfig.TileSize);
 		string key = string.Empty;
 		
 		// enemy divide
@@ -883,8 +881,8 @@ public class MapGen : MonoBehaviour
 						tile.transform.parent = ElretroEngine.i.TileContainer.transform;
 						
 						
-						posVector.x = j * tileSize;
-						posVector.z = i * tileSize;						
+						posVector.x = j * GameConfig.TileSize;
+						posVector.z = i * GameConfig.TileSize;						
 						tile.transform.position = posVector;
 						
 						GraphicListTable[key] = tile;
@@ -896,8 +894,8 @@ public class MapGen : MonoBehaviour
 					{
 						GameObject tile = garbageStack[0];
 						
-						posVector.x = j * tileSize;
-						posVector.z = i * tileSize;
+						posVector.x = j * GameConfig.TileSize;
+						posVector.z = i * GameConfig.TileSize;
 						tile.transform.position = posVector;
 						
 						GraphicListTable[key] = tile;
@@ -947,8 +945,8 @@ public class MapGen : MonoBehaviour
 		posVector.y = 0;
 		posVector.z = 600;
 
-		characterBaseX = Mathf.RoundToInt(posVector.x / 40);
-		characterBaseZ = Mathf.RoundToInt(posVector.x / 40);
+		characterBaseX = Mathf.RoundToInt(posVector.x / GameConfig.TileSize);
+		characterBaseZ = Mathf.RoundToInt(posVector.x / GameConfig.TileSize);
 		// The player is placed at (0, 0, 600) before the first render, which works out its base
 		// cell from that position.
 		MyFirstRobot.transform.position = posVector;
@@ -1000,9 +998,9 @@ public class MapGen : MonoBehaviour
 			go.transform.parent = ElretroEngine.i.ObstacleContainer.transform;
 			Vector3 pos = new Vector3();
 			// Obstacle coordinates are grid cells of 40 units, the same size as the tiles.
-			pos.x = obsData.col * 40;
+			pos.x = obsData.col * GameConfig.TileSize;
 			pos.y = 0;
-			pos.z = obsData.row * 40;
+			pos.z = obsData.row * GameConfig.TileSize;
 			go.transform.position = pos;
 			
 			// Rotation is applied only around Y, and only when it is non-zero.

@@ -50,13 +50,13 @@ public class PlayerScript : MonoBehaviour
 		float speed = boosted ? currentSpeed * 1.5f : currentSpeed;
 		transform.Translate(Vector3.forward * speed * Time.deltaTime);
 
-		int x = Mathf.RoundToInt(transform.position.x / 40f);
-		int z = Mathf.RoundToInt(transform.position.z / 40f);
+		int x = Mathf.RoundToInt(transform.position.x / GameConfig.TileSize);
+		int z = Mathf.RoundToInt(transform.position.z / GameConfig.TileSize);
 		if (x != cellX || z != cellZ)
 		{
 			cellX = x;
 			cellZ = z;
-			GameConfig.HandleWaterMap(x, z, new Vector3(x * 40f, 0, z * 40f));
+			GameConfig.HandleWaterMap(x, z, new Vector3(x * GameConfig.TileSize, 0, z * GameConfig.TileSize));
 		}
 	}
 
@@ -70,8 +70,8 @@ public class PlayerScript : MonoBehaviour
 	public void StartMoving()
 	{
 		currentSpeed = data.speed;
-		cellX = Mathf.RoundToInt(transform.position.x / 40f);
-		cellZ = Mathf.RoundToInt(transform.position.z / 40f);
+		cellX = Mathf.RoundToInt(transform.position.x / GameConfig.TileSize);
+		cellZ = Mathf.RoundToInt(transform.position.z / GameConfig.TileSize);
 		anim.Move();
 	}
 

@@ -20,9 +20,9 @@ public class WaterObjectScript : MonoBehaviour {
 
         // The collider spans 40 units for each tile after the first, plus 4. Three columns give
         // 84, and one column gives 4.
-        col.size = new Vector3((data.colCount-1) * 40 + 4, 
+        col.size = new Vector3((data.colCount-1) * GameConfig.TileSize + 4, 
                                   40,
-                                  (data.rowCount-1) * 40 + 4);
+                                  (data.rowCount-1) * GameConfig.TileSize + 4);
 
         Vector3 pos = Vector3.zero;
         pos.y = 20;
