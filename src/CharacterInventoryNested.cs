@@ -325,7 +325,7 @@ public class CharacterInventoryNested : MonoBehaviour
 
 
 		currentIndex = index;
-		int theid = 0;
+		int listIndex = 0;
 		if (CharacterList.Count==0)
 		{
 			GameObject rnd = (GameObject)Instantiate(Resources.Load("characters/CHA_RANDOM"));
@@ -347,10 +347,10 @@ public class CharacterInventoryNested : MonoBehaviour
 			{
 				CharacterData dat = GameConfig.CharacterList[i];
 				GameObject loadObj = (GameObject)Instantiate(Resources.Load("characters/CHA_"+dat.id));
-				PlayerScript script2 = loadObj.transform.GetComponent<PlayerScript>();
-				script2.CameraFollow = false;
-				script2.characterId = dat.id;
-				script2.SetCollider(false);
+				PlayerScript loadScript = loadObj.transform.GetComponent<PlayerScript>();
+				loadScript.CameraFollow = false;
+				loadScript.characterId = dat.id;
+				loadScript.SetCollider(false);
 				loadObj.transform.parent = container.transform;
 				if (index==dat.id)
 				{
@@ -386,12 +386,12 @@ public class CharacterInventoryNested : MonoBehaviour
 			if (obj.transform.GetComponent<PlayerScript>().characterId==index)
 			{
 				HandleCurrentCharacter(obj);
-				theid = i;
+				listIndex = i;
 			}
 		}
 		
-		currentIndex = theid;
-		container.transform.localPosition = new Vector3(-theid*gap,0,theid*gap);
+		currentIndex = listIndex;
+		container.transform.localPosition = new Vector3(-listIndex*gap,0,listIndex*gap);
 		gameObject.SetActive(true);
 		RefreshCount();
 	}

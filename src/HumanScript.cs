@@ -38,7 +38,7 @@ public class HumanScript : MonoBehaviour {
 		current += Time.deltaTime;
 		// duration starts at 0, so the first frame already picks a heading and a duration.
 		if (current > duration) {
-			Reset2();
+			Turn();
 		}else{
 			// While character 26 is played, people stand still, but the timer still runs and turns
 			// still happen.
@@ -49,7 +49,7 @@ public class HumanScript : MonoBehaviour {
 		}
 	}
 
-	void Reset2(){
+	void Turn(){
 		routine ++;
 		if (routine > deadCount) {
 			remove ();			

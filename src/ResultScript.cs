@@ -117,14 +117,6 @@ public class ResultScript : MonoBehaviour {
 			str+="Elapsed : "+min+":"+sec+"\n";
 			str+="Enemies : "+ElretroEngine.i.currentEnemyCount;
 			transform.FindChild("DebugText").GetComponent<UILabel>().text = str;
-
-			var str2 = ElretroEngine.i.playerScript.data.name+"\t"+
-					   ElretroEngine.i.StageCoinEarned+"\t"+
-					   ElretroEngine.i.InfamyLevel+"\t"+
-					   Mathf.FloorToInt(ElretroEngine.i.StageElapsed)+"\t"+
-					   ElretroEngine.i.currentEnemyCount+"\t"+
-					   ElretroEngine.i.Score+"\t"+
-					   SystemInfo.deviceName;
 		}
 
 		if(!Reported) ElretroAnalytics.i.SendResult(ElretroEngine.i.InfamyLevel, ElretroEngine.i.Score, ElretroEngine.i.StageCoinEarned

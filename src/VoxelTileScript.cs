@@ -13,7 +13,7 @@ public class VoxelTileScript : MonoBehaviour
     public int tileIndexX, tileIndexY;
     public int col, row;
 
-    public Nullable<ObstacleData> obsData;
+    public ObstacleData? obsData;
     GameObject voxelTile;
 
     public int tileIndex, tileRotation;
@@ -102,12 +102,12 @@ public class VoxelTileScript : MonoBehaviour
         Obstacles = new List<GameObject>();
         // Tile (col, row) covers obstacle cells col*4 to col*4+3 on one axis and row*4 to row*4+3
         // on the other.
-        ObstacleData? obContent; int oIndex = col * 4;
-        for (; oIndex < col * 4 + 4; oIndex++)
+        ObstacleData? obContent; int cellX = col * 4;
+        for (; cellX < col * 4 + 4; cellX++)
         {
-            for (int oIndex2 = row * 4; oIndex2 < row * 4 + 4; oIndex2++)
+            for (int cellY = row * 4; cellY < row * 4 + 4; cellY++)
             {
-                obContent = GameConfig.GetObstacleData(oIndex, oIndex2);
+                obContent = GameConfig.GetObstacleData(cellX, cellY);
 
                 if (obContent.HasValue == true)
                 {
@@ -126,16 +126,16 @@ public class VoxelTileScript : MonoBehaviour
                     }
                     // Offsets run from -2 to 1, so the 4x4 cells sit around the tile centre. At 10
                     // units per cell, offset -2 lands 20 units from the centre.
-                    int newOX = oIndex - (col * 4) - 2;
-                    int newOY = oIndex2 - (row * 4) - 2;
+                    int offsetX = cellX - (col * 4) - 2;
+                    int offsetY = cellY - (row * 4) - 2;
                     new_Obs.SetActive(true);
                     new_Obs.isStatic = true;
 
                     new_Obs.transform.parent = ElretroEngine.i.ObstacleContainer.transform;
 
-                    Vector3 pos = new Vector3(transform.position.x + (newOX * 10),
+                    Vector3 pos = new Vector3(transform.position.x + (offsetX * 10),
                                                    0,
-                                                   transform.position.z + (newOY * 10)
+                                                   transform.position.z + (offsetY * 10)
                                                    );
 
                     new_Obs.transform.localPosition = pos;
