@@ -19,7 +19,7 @@ public class MapGen : MonoBehaviour
 
 	;
 
-	GameObject MyFirstRobot;
+	GameObject Player;
 	GameObject tileObject;
 	GameObject graphicTileObject;
 	GameObject voxelTileObject;
@@ -178,7 +178,7 @@ public class MapGen : MonoBehaviour
 
 		UIRoot = GameObject.Find ("UI Root");
 
-		MyFirstRobot = GameObject.Find("Player");
+		Player = GameObject.Find("Player");
 		ElretroEngine.i.ObstacleContainer = GameObject.Find ("ObstacleContainer");
 		ElretroEngine.i.TileContainer = GameObject.Find ("TileContainer");
 		ElretroEngine.i.RegisterExplodeGuide(GameObject.Find ("DestructGuide"));
@@ -500,7 +500,7 @@ public class MapGen : MonoBehaviour
 		if (!ElretroEngine.i.IsPlaying)
 			return;
 
-		if (MyFirstRobot == null)
+		if (Player == null)
 			return;
 		
 		if ( ElretroEngine.i.navigationMode == NavigationMode.LeftRight || ElretroEngine.i.navigationMode == NavigationMode.Wide )
@@ -536,7 +536,7 @@ public class MapGen : MonoBehaviour
 		// 59 gives 1.475, which rounds to 1, and x = 61 gives 1.525, which rounds to 2, so
 		// crossing x = 60 triggers one rebuild.
 		if ( ReadyTile )
-			if(characterBaseX != Mathf.RoundToInt(MyFirstRobot.transform.position.x / GameConfig.TileSize) || characterBaseZ != Mathf.RoundToInt(MyFirstRobot.transform.position.z / GameConfig.TileSize))
+			if(characterBaseX != Mathf.RoundToInt(Player.transform.position.x / GameConfig.TileSize) || characterBaseZ != Mathf.RoundToInt(Player.transform.position.z / GameConfig.TileSize))
 				RenderSpriteTilesOnCharacter();
 	}
 
@@ -549,7 +549,7 @@ public class MapGen : MonoBehaviour
 	{
 		// The spawn point is 300 units from the player along the axis opposite the direction name;
 		// DIR_DOWN adds +z. Any other direction string spawns at the player's own position.
-		Vector3 pos = MyFirstRobot.transform.position;
+		Vector3 pos = Player.transform.position;
 
 		string dir = ElretroEngine.i.playerScript.chaDirection;
 		if ( dir == PlayerScript.DIR_DOWN )
@@ -566,7 +566,7 @@ public class MapGen : MonoBehaviour
 
 	void ForceEnemy(string enemyName)
 	{
-		Vector3 pos = MyFirstRobot.transform.position;
+		Vector3 pos = Player.transform.position;
 
 		string dir = ElretroEngine.i.playerScript.chaDirection;
 		if ( dir == PlayerScript.DIR_DOWN )
@@ -586,7 +586,7 @@ public class MapGen : MonoBehaviour
 	/// </summary>
 	void ForceEnemy()
 	{
-		Vector3 pos = MyFirstRobot.transform.position;
+		Vector3 pos = Player.transform.position;
 		
 		string dir = ElretroEngine.i.playerScript.chaDirection;
 		if ( dir == PlayerScript.DIR_DOWN )
@@ -639,7 +639,7 @@ public class MapGen : MonoBehaviour
 			Vector3 newPos = new Vector3 (20, 10, 0);
 			
 			m.transform.position = newPos;
-			m.transform.GetComponent<MissleScript> ().SetTarget (MyFirstRobot.transform);
+			m.transform.GetComponent<MissleScript> ().SetTarget (Player.transform);
 			m.SetActive (true);
 			missileCount ++;
 		}
@@ -696,8 +696,8 @@ public class MapGen : MonoBehaviour
 
 	private void RenderSpriteTilesOnCharacter()
 	{		
-		characterBaseX = Mathf.RoundToInt(MyFirstRobot.transform.position.x / GameConfig.TileSize);
-		characterBaseZ = Mathf.RoundToInt(MyFirstRobot.transform.position.z / GameConfig.TileSize);
+		characterBaseX = Mathf.RoundToInt(Player.transform.position.x / GameConfig.TileSize);
+		characterBaseZ = Mathf.RoundToInt(Player.transform.position.z / GameConfig.TileSize);
 		string key = string.Empty;		
 
 		List<GameObject> garbageStack = new List<GameObject>();
@@ -800,7 +800,7 @@ public class MapGen : MonoBehaviour
 			Destroy(garbageStack[i] );
 		}
 
-		enemyPlace = ElretroUtil.tunedTargetPos( MyFirstRobot.transform, -200f );
+		enemyPlace = ElretroUtil.tunedTargetPos( Player.transform, -200f );
 
 		SpawnEnemy (enemyPlace);
 	}
@@ -822,8 +822,8 @@ public class MapGen : MonoBehaviour
 	{		
 		// This path floors instead of rounding and scans one cell less on the upper side than the
 		// sprite path does.
-		characterBaseX = Mathf.FloorToInt(MyFirstRobot.transform.position.x / GameConfig.TileSize);
-		characterBaseZ = Mathf.FloorToInt(MyFirstRobot.transform.position.z / GameConfig.TileSize);
+		characterBaseX = Mathf.FloorToInt(Player.transform.position.x / GameConfig.TileSize);
+		characterBaseZ = Mathf.FloorToInt(Player.transform.position.z / GameConfig.TileSize);
 		string key = string.Empty;
 		
 		// enemy divide
@@ -949,7 +949,7 @@ public class MapGen : MonoBehaviour
 		characterBaseZ = Mathf.RoundToInt(posVector.x / GameConfig.TileSize);
 		// The player is placed at (0, 0, 600) before the first render, which works out its base
 		// cell from that position.
-		MyFirstRobot.transform.position = posVector;
+		Player.transform.position = posVector;
 		RenderTilesOnCharacter ();		
 
 		ReadyTile = true;
@@ -1051,43 +1051,43 @@ public class MapGen : MonoBehaviour
 				data = 0;
 		}
 
-		// -1 asks for a random pick. The current robot is always destroyed in this case and never
+		// -1 asks for a random pick. The current player is always destroyed in this case and never
 		// reused.
 		if ( ElretroUserData.i.CurrentCharacter == -1  )
 		{	
 			// randomPick
-			Destroy (MyFirstRobot);
+			Destroy (Player);
 			data = ElretroUserData.i.PickRandomCharacter();
 		}
 		//	if the proper character is equipped
-		else if ( MyFirstRobot != null )
+		else if ( Player != null )
 		{
 			// If the same character is already in the scene it is reset and reused, and the method
 			// returns early.
-			if ( MyFirstRobot.transform.GetComponent<PlayerScript>().characterId == ElretroUserData.i.CurrentCharacter )
+			if ( Player.transform.GetComponent<PlayerScript>().characterId == ElretroUserData.i.CurrentCharacter )
 			{
-				MyFirstRobot.transform.GetComponent<PlayerScript>().IsDead = false;
-				MyFirstRobot.transform.GetComponent<PlayerScript>().Reset ();
-				MyFirstRobot.transform.GetComponent<PlayerScript>().Dance ();
-				GameConfig.TileOffset = MyFirstRobot.transform.GetComponent<PlayerScript>().data.tileOffset;
+				Player.transform.GetComponent<PlayerScript>().IsDead = false;
+				Player.transform.GetComponent<PlayerScript>().Reset ();
+				Player.transform.GetComponent<PlayerScript>().Dance ();
+				GameConfig.TileOffset = Player.transform.GetComponent<PlayerScript>().data.tileOffset;
 				return;
 			}
 			else
-				Destroy(MyFirstRobot);
+				Destroy(Player);
 		}
 
 		ElretroEngine.i.speedMeterScript.Reset ();
 		// The prefab path is built from the id, so id 3 loads "characters/CHA_3".
-		MyFirstRobot = Instantiate(Resources.Load("characters/CHA_" + data) as GameObject);
-		MyFirstRobot.transform.parent = this.transform;				
-		MyFirstRobot.transform.position = new Vector3(0,0,600);	
-		MyFirstRobot.transform.localScale = Vector3.one;
-		playerScript = MyFirstRobot.transform.GetComponent<PlayerScript>();
+		Player = Instantiate(Resources.Load("characters/CHA_" + data) as GameObject);
+		Player.transform.parent = this.transform;				
+		Player.transform.position = new Vector3(0,0,600);	
+		Player.transform.localScale = Vector3.one;
+		playerScript = Player.transform.GetComponent<PlayerScript>();
 		playerScript.CameraFollow = true;
 		playerScript.IsDead = false;
 		playerScript.UpdateData();
 		GameConfig.TileOffset = playerScript.data.tileOffset;
-		ElretroEngine.i.RegisterPlayer (MyFirstRobot);
+		ElretroEngine.i.RegisterPlayer (Player);
 
 		if ( IsCapture == false )
 			Invoke ("DanceDance", 0.1f);
@@ -1229,13 +1229,13 @@ public class MapGen : MonoBehaviour
 	/// </summary>
 	public void ResetObjects()
 	{
-		GameObject ptc = ElretroEngine.i.TileContainer;
+		GameObject container = ElretroEngine.i.TileContainer;
 
 		// Destroy waits until the end of the frame, so childCount stays the same and the index
 		// loop reaches every child. Every tile child is expected to have a SpriteTileScript.
-		for (int i = 0; i < ptc.transform.childCount; i++)
+		for (int i = 0; i < container.transform.childCount; i++)
 		{
-			GameObject go = ptc.transform.GetChild (i).gameObject;
+			GameObject go = container.transform.GetChild (i).gameObject;
 			if (go == null)
 				continue;
 
@@ -1245,10 +1245,10 @@ public class MapGen : MonoBehaviour
 		TileList = new List<Transform> ();
 		GraphicListTable = new Hashtable();
 		
-		ptc = ElretroEngine.i.ObstacleContainer;
-		for (int i = 0; i < ptc.transform.childCount; i++)
+		container = ElretroEngine.i.ObstacleContainer;
+		for (int i = 0; i < container.transform.childCount; i++)
 		{			
-			GameObject go = ptc.transform.GetChild (i).gameObject;
+			GameObject go = container.transform.GetChild (i).gameObject;
 			if (go == null)
 				continue;
 			
