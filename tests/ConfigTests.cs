@@ -88,7 +88,8 @@ public class ConfigTests
     public void WaterLookUpsFindTheWaterCellsOnly()
     {
         Boot();
-        // Table order changes from run to run, so the keys are sorted; the rectangle is wider than one cell.
+        // Table order changes from run to run, so the keys are sorted; the rectangle is wider than
+        // one cell.
         string key = World.Keys.Cast<string>().OrderBy(k => k).First(k => ((MapData)World[k]).WaterList.Exists(v => v.colCount > 1));
         WaterData w = ((MapData)World[key]).WaterList.Find(v => v.colCount > 1);
         int col = int.Parse(key.Split('_')[0]) * 16 + w.col, row = int.Parse(key.Split('_')[1]) * 16 + w.row;
