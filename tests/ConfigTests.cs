@@ -7,7 +7,7 @@ using UnityEngine;
 using Xunit;
 using static Play;
 
-/// <summary>Boot, the config, the world's map data and the saved user data (issue "Config, map data and user data").</summary>
+/// <summary>Boot, the config, the world's map data and the saved user data.</summary>
 public class ConfigTests
 {
     static Hashtable World => Field<Hashtable>(typeof(GameConfig), "GeneratedMap");

@@ -4,7 +4,7 @@ using UnityEngine;
 using Xunit;
 using static Play;
 
-/// <summary>Infamy, the enemies, the turrets and the missiles (issue "Enemies").</summary>
+/// <summary>Infamy, the enemies, the turrets and the missiles.</summary>
 public class EnemyTests
 {
     static Vector3 Behind => Player.transform.position - new Vector3(0, 0, 200);

@@ -5,7 +5,7 @@ using UnityEngine;
 using Xunit;
 using static Play;
 
-/// <summary>The character, the run and the world it smashes (issue "Player and world").</summary>
+/// <summary>The character, the run and the world it smashes.</summary>
 public class PlayerTests
 {
     /// <summary>The intact map building nearest the runner; the runner is put 30 units before it.</summary>

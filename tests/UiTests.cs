@@ -6,7 +6,7 @@ using UnityEngine.Analytics;
 using Xunit;
 using static Play;
 
-/// <summary>The screens, sounds and result offers around a run (issue "Game UI and result offers").</summary>
+/// <summary>The screens, sounds and result offers around a run.</summary>
 public class UiTests
 {
     static string Store => VoxelBusters.NativePlugins.NPSettings.Application.StoreIdentifier;
