@@ -4,7 +4,7 @@ using UnityEngine;
 using Xunit;
 using static Play;
 
-/// <summary>The destructors of src/PicaVoxel on the obstacle prefabs (10 x 10 x 10 voxels of size 2).</summary>
+/// <summary>The destructors of src/PicaVoxel on the obstacle prefabs (10 x 10 x 10 voxels of size 1).</summary>
 public class DestructorTests
 {
     /// <summary>A new building of that type beside the runner on the main screen, started.</summary>
